@@ -1,0 +1,21 @@
+-- Tablas que usa la capa de colas (T-SQL de SQL Server)
+CREATE TABLE [dbo].[QUEUE_MQ] (
+    id INT IDENTITY(1,1) PRIMARY KEY,
+    [queue] NVARCHAR(200) NULL,
+    fecha DATETIME NULL,
+    txt NVARCHAR(MAX) NULL,
+    idqueue NVARCHAR(10) NULL,
+    estado NVARCHAR(10) NULL,
+    IDECOMMERCE NVARCHAR(100) NULL,
+    IDORDER NVARCHAR(100) NULL,
+    tipo NVARCHAR(10) NULL,
+    idpersona NVARCHAR(100) NULL,
+    fechaproceso DATETIME NULL,
+    [group] NVARCHAR(100) NULL,
+    MAQUINA NVARCHAR(100) NULL,
+    IDHASH NVARCHAR(100) NULL,
+    IDMESSAGE NVARCHAR(100) NULL,
+    destination NVARCHAR(200) NULL,
+    validado NVARCHAR(10) NULL
+)
+GO

@@ -1,0 +1,19 @@
+#!/bin/bash
+# Arranca RabbitMQ y el sustituto de SQL Server (stubs/SqlServer) si no estan corriendo, y luego:
+#   bash run.sh test            compila y pasa las pruebas
+#   bash run.sh example [COLA]  el ejemplo (lee mensajes de la entrada estandar)
+set -e
+cd "$(dirname "$0")"
+mkdir -p .run
+if ! rabbitmqctl -q status >/dev/null 2>&1; then rabbitmq-server -detached; fi
+for i in $(seq 60); do rabbitmqctl -q await_startup >/dev/null 2>&1 && break; sleep 2; done
+if ! (echo > /dev/tcp/127.0.0.1/14330) 2>/dev/null; then
+  dotnet build stubs/SqlServer -c Release -o .run/SqlServer -v q -nologo
+  nohup dotnet .run/SqlServer/SqlServer.dll 14330 .run/datos db/schema.sql > .run/SqlServer.log 2>&1 &
+  for i in $(seq 30); do (echo > /dev/tcp/127.0.0.1/14330) 2>/dev/null && break; sleep 1; done
+fi
+case "$1" in
+  test) dotnet test tests ;;
+  example) shift; dotnet build example -o .run/example -v q -nologo >/dev/null && mono .run/example/Ejemplo.exe "$@" ;;
+  *) echo "uso: bash run.sh test | example [COLA]"; exit 2 ;;
+esac
