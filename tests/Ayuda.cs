@@ -21,7 +21,17 @@ namespace RabbitMQ.Tests
 
         public static DataTable Filas(string sql, params object[] valores)
         {
-            using (SqlConnection cn = new SqlConnection(Conexion))
+            return FilasEn(Conexion, sql, valores);
+        }
+
+        public static string Base(string nombre)
+        {
+            return new SqlConnectionStringBuilder(Conexion) { InitialCatalog = nombre }.ConnectionString;
+        }
+
+        public static DataTable FilasEn(string conexion, string sql, params object[] valores)
+        {
+            using (SqlConnection cn = new SqlConnection(conexion))
             using (SqlCommand cmd = new SqlCommand(sql, cn))
             {
                 for (int i = 0; i < valores.Length; i++)
@@ -42,6 +52,13 @@ namespace RabbitMQ.Tests
                 Thread.Sleep(100);
             }
             return dt;
+        }
+
+        // textos que recibio la pasarela de WhatsApp
+        public static string WhatsApp()
+        {
+            using (System.Net.WebClient cliente = new System.Net.WebClient())
+                return cliente.DownloadString(new Uri(new Uri(ConfigurationManager.AppSettings["WhatsAppUrl"]), "/recibidos"));
         }
 
         public static uint Pendientes(string cola)
