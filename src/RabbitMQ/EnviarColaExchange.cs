@@ -89,10 +89,10 @@ namespace RabbitMQ
 
                 ConnectionFactory factory = new ConnectionFactory();
 
-                factory.HostName = "mq-broker.example";     // host name detail
-                factory.UserName = "user";                   // username
-                factory.Password = "<PASSWORD>";               // password
-                factory.Port = 5672;
+                factory.HostName = System.Configuration.ConfigurationManager.AppSettings["MQHost"];     // host name detail
+                factory.UserName = System.Configuration.ConfigurationManager.AppSettings["MQUsuario"];                   // username
+                factory.Password = System.Configuration.ConfigurationManager.AppSettings["MQClave"];               // password
+                factory.Port = Convert.ToInt32(System.Configuration.ConfigurationManager.AppSettings["MQPuerto"]);
 
                 using (IConnection conn = factory.CreateConnection())
                 {
