@@ -27,3 +27,143 @@ CREATE TABLE [dbo].[CABECERA_DOCUMENTO] (
     NUMERO_DOCUMENTO INT NOT NULL
 )
 GO
+-- Pedidos
+CREATE TABLE [dbo].[PEDIDOS] (
+    IDPEDIDO INT IDENTITY(1,1) PRIMARY KEY,
+    IDECOMMERCE NVARCHAR(100) NULL,
+    IDORDER NVARCHAR(100) NULL,
+    IDALMACEN INT NULL,
+    IDSUCURSAL INT NULL,
+    IDPEDIDO_TIPO INT NULL,
+    IDVENDEDOR INT NULL,
+    IDPERSONA INT NULL,
+    CODIGO_DOCUMENTO_GENERAR NVARCHAR(10) NULL,
+    UBIGEO_DINET NVARCHAR(10) NULL,
+    NRO_TELEFONO NVARCHAR(50) NULL,
+    EMAIL_CONTACTO NVARCHAR(200) NULL,
+    DNI_CONTACTO NVARCHAR(20) NULL,
+    NOM_CONTACTO NVARCHAR(200) NULL,
+    VALES_APLICADOS NVARCHAR(MAX) NULL,
+    PORCENTAJE_IMPUESTO DECIMAL(18,4) NULL,
+    IMPORTE_NETO DECIMAL(18,4) NULL,
+    IMPORTE_IMPUESTO DECIMAL(18,4) NULL,
+    IMPORTE_TOTAL DECIMAL(18,4) NULL,
+    IMPORTE_DESCUENTO DECIMAL(18,4) NULL,
+    PORC_DESCUENTO DECIMAL(18,4) NULL,
+    DESCUENTO_IMPORTE DECIMAL(18,4) NULL,
+    FECHA DATETIME NULL
+)
+GO
+CREATE TABLE [dbo].[PEDIDOS_DETALLE] (
+    IDPEDIDO INT NOT NULL,
+    CODIGO_PRODUCTO NVARCHAR(50) NULL,
+    CANTIDAD DECIMAL(18,4) NULL,
+    PRECIO_PUBLICO DECIMAL(18,4) NULL,
+    DESCUENTO DECIMAL(18,4) NULL,
+    PORCENTAJE_IMPUESTO DECIMAL(18,4) NULL,
+    IMPORTE_NETO DECIMAL(18,4) NULL,
+    IMPORTE_IMPUESTO DECIMAL(18,4) NULL,
+    IMPORTE_TOTAL DECIMAL(18,4) NULL
+)
+GO
+-- Personas (clientes, proveedores, leads)
+CREATE TABLE [dbo].[PERSONA] (
+    idpersona INT IDENTITY(1,1) PRIMARY KEY,
+    idempresa INT NOT NULL,
+    codigo NVARCHAR(20) NULL,
+    persona NVARCHAR(200) NULL,
+    tipo_identidad NVARCHAR(2) NULL,
+    numero_identidad NVARCHAR(20) NULL,
+    email1 NVARCHAR(200) NULL,
+    movil NVARCHAR(50) NULL,
+    direccion_entrega NVARCHAR(500) NULL,
+    departamento NVARCHAR(100) NULL,
+    ciudad NVARCHAR(100) NULL,
+    distrito NVARCHAR(100) NULL,
+    ubigeo NVARCHAR(10) NULL,
+    observacion NVARCHAR(MAX) NULL,
+    flag_multiple NVARCHAR(1) NULL,
+    codigo_estado NVARCHAR(2) NULL,
+    codigo_forpag NVARCHAR(10) NULL,
+    fecha_creacion DATETIME NULL,
+    fecha_modificacion DATETIME NULL
+)
+GO
+CREATE TABLE [dbo].[PERSONA_CONTACTO] (
+    idpersona INT NOT NULL,
+    persona NVARCHAR(200) NULL,
+    email1 NVARCHAR(200) NULL,
+    celular NVARCHAR(50) NULL
+)
+GO
+CREATE TABLE [dbo].[PERSONA_CANAL_VENTA] (
+    idpersona INT NOT NULL,
+    idcanal INT NOT NULL,
+    idlista INT NULL,
+    idprecio INT NULL
+)
+GO
+CREATE TABLE [dbo].[PERSONA_RS] (
+    idpersona INT NOT NULL,
+    txt NVARCHAR(MAX) NULL,
+    fecha DATETIME NULL
+)
+GO
+CREATE TABLE [dbo].[UBIGEO] (
+    pais NVARCHAR(50) NOT NULL,
+    departamento NVARCHAR(100) NOT NULL,
+    provincia NVARCHAR(100) NOT NULL,
+    distrito NVARCHAR(100) NOT NULL,
+    ubiRealDistrito NVARCHAR(10) NOT NULL
+)
+GO
+CREATE TABLE [dbo].[SUCURSAL] (
+    idsucursal INT NOT NULL PRIMARY KEY,
+    idlista INT NULL,
+    idprecio INT NULL
+)
+GO
+CREATE TABLE [dbo].[VTEX_ALMACENES_WHITELABELS] (
+    WHITELABEL NVARCHAR(100) NOT NULL,
+    IDALMACEN INT NULL,
+    IDSUCURSAL INT NULL
+)
+GO
+CREATE TABLE [dbo].[PARAMETRO] (
+    anio INT NOT NULL,
+    mes INT NOT NULL,
+    variable NVARCHAR(50) NOT NULL,
+    valor DECIMAL(18,4) NULL
+)
+GO
+-- Kardex (guias, partes de entrada y salida)
+CREATE TABLE [dbo].[KARDEX] (
+    idkardex INT IDENTITY(1,1) PRIMARY KEY,
+    idempresa INT NULL,
+    idalmacen INT NULL,
+    idmovimiento INT NULL,
+    fecha DATETIME NULL,
+    fecha_traslado DATETIME NULL,
+    idkardex_origen INT NULL,
+    idalmacen_destino INT NULL,
+    idkardex_destino INT NULL,
+    idkardex_origen_transito INT NULL,
+    idkardex_origen_transito_idkardex_origen INT NULL,
+    codigo_estado NVARCHAR(2) NULL,
+    usuario_creacion NVARCHAR(50) NULL,
+    fecha_creacion DATETIME NULL
+)
+GO
+CREATE TABLE [dbo].[KARDEX_DETALLE] (
+    idkardex INT NOT NULL,
+    codigo_producto NVARCHAR(50) NULL,
+    cantidad DECIMAL(18,4) NULL
+)
+GO
+CREATE TABLE [dbo].[KARDEX_ESTADOS] (
+    idkardex INT NOT NULL,
+    codigo_estado NVARCHAR(2) NULL,
+    glosa NVARCHAR(200) NULL,
+    fecha DATETIME NULL
+)
+GO

@@ -1,5 +1,5 @@
-using TelviZo.BusinessLogic;
-using TelviZo.BusinessEntities;
+using SoluPos.BusinessLogic;
+using SoluPos.BusinessEntities;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System;

@@ -1,0 +1,6 @@
+namespace SoluPos.BusinessEntities
+{
+    public class ValesConsumo_BE
+    {
+    }
+}
