@@ -167,3 +167,188 @@ CREATE TABLE [dbo].[KARDEX_ESTADOS] (
     fecha DATETIME NULL
 )
 GO
+-- Almacenes y colas por almacen
+CREATE TABLE [dbo].[ALMACEN] (
+    idalmacen INT NOT NULL PRIMARY KEY,
+    flag_concesionario NVARCHAR(1) NULL
+)
+GO
+CREATE TABLE [dbo].[ALMACEN_MOVIMIENTO] (
+    idmovimiento INT NOT NULL PRIMARY KEY,
+    descripcion NVARCHAR(100) NULL
+)
+GO
+CREATE TABLE [dbo].[ALMACENES_PERMISOS_QUEUE] (
+    idempresa INT NOT NULL,
+    idalmacen INT NOT NULL,
+    tipo INT NOT NULL,
+    cola NVARCHAR(200) NOT NULL
+)
+GO
+-- Productos
+CREATE TABLE [dbo].[PRODUCTO] (
+    codigo_producto NVARCHAR(50) NOT NULL PRIMARY KEY,
+    descripcion NVARCHAR(200) NULL,
+    codigo_padre NVARCHAR(50) NULL,
+    idtalla INT NULL,
+    idcolor INT NULL,
+    precio DECIMAL(18,4) NULL,
+    idpersona INT NULL,
+    idempresa INT NULL
+)
+GO
+CREATE TABLE [dbo].[PRODUCTO_MASIVO] (
+    codigo_producto NVARCHAR(50) NOT NULL,
+    codigo_padre NVARCHAR(50) NULL,
+    descripcion_padre NVARCHAR(200) NULL,
+    idtalla INT NULL,
+    idcolor INT NULL,
+    precio DECIMAL(18,4) NULL,
+    idpersona INT NULL,
+    idempresa INT NULL
+)
+GO
+CREATE TABLE [dbo].[CARACTERISTICA_ITEM] (
+    idcaracteristica INT NOT NULL,
+    iditem INT NOT NULL,
+    item NVARCHAR(100) NULL,
+    abreviado NVARCHAR(10) NULL
+)
+GO
+-- Planeamiento (planes BA) y compras
+CREATE TABLE [dbo].[PLAN_BA] (
+    idplan INT NOT NULL,
+    idplan_ba INT NOT NULL,
+    idorden INT NULL,
+    titulo NVARCHAR(200) NULL,
+    codigo_solicitante NVARCHAR(20) NULL,
+    idproveedor INT NULL,
+    idalmacen INT NULL,
+    fecha_compra_oc DATETIME NULL,
+    fecha_ampliada DATETIME NULL,
+    origen NVARCHAR(20) NULL,
+    codigo_padre NVARCHAR(50) NULL,
+    nombre_estilo NVARCHAR(200) NULL,
+    descripcion NVARCHAR(200) NULL,
+    tallas NVARCHAR(100) NULL,
+    idtemporada INT NULL,
+    temporada_abreviado NVARCHAR(10) NULL,
+    codigo_marca INT NULL,
+    marca NVARCHAR(100) NULL,
+    marca_abreviado NVARCHAR(10) NULL,
+    idcategoria INT NULL,
+    idsubcategoria INT NULL,
+    idlinea INT NULL,
+    linea NVARCHAR(100) NULL,
+    linea_abreviado NVARCHAR(10) NULL,
+    idsublinea INT NULL,
+    idcolor INT NULL,
+    color NVARCHAR(100) NULL,
+    color_abreviado NVARCHAR(10) NULL,
+    idempaque INT NULL,
+    idtejido INT NULL,
+    idtipotrabajo INT NULL,
+    idMaterial INT NULL,
+    COLECCION NVARCHAR(100) NULL,
+    pvp DECIMAL(18,4) NULL,
+    costo_unit_me_ajus DECIMAL(18,4) NULL,
+    porcentaje_dscto DECIMAL(18,4) NULL,
+    unds1 DECIMAL(18,4) NULL,
+    unds2 DECIMAL(18,4) NULL,
+    unds3 DECIMAL(18,4) NULL,
+    unds4 DECIMAL(18,4) NULL,
+    unds5 DECIMAL(18,4) NULL,
+    unds6 DECIMAL(18,4) NULL,
+    unds7 DECIMAL(18,4) NULL,
+    unds8 DECIMAL(18,4) NULL,
+    unds_totales DECIMAL(18,4) NULL
+)
+GO
+CREATE TABLE [dbo].[PARAMETROS_COMPRAS] (
+    dias_vencimiento_local INT NOT NULL,
+    dias_vencimiento_exterior INT NOT NULL,
+    idtipo_costeo_importacion INT NOT NULL,
+    idtipo_embarque INT NOT NULL
+)
+GO
+CREATE TABLE [dbo].[TIPO_CAMBIO] (
+    codigo_moneda NVARCHAR(2) NOT NULL,
+    fecha DATETIME NOT NULL,
+    venta DECIMAL(18,4) NOT NULL
+)
+GO
+CREATE TABLE [dbo].[FACTOR_IMPORTACION_PROVEEDOR] (
+    idpersona INT NOT NULL,
+    estandar NVARCHAR(1) NULL,
+    factorestandar DECIMAL(18,4) NULL,
+    mayorigual DECIMAL(18,4) NULL,
+    factorgrande DECIMAL(18,4) NULL,
+    factorchico DECIMAL(18,4) NULL
+)
+GO
+CREATE TABLE [dbo].[CRITERIOS_EXTERIOR] (
+    idcriterio INT NOT NULL,
+    observacion NVARCHAR(500) NULL,
+    flag_impresion NVARCHAR(1) NULL
+)
+GO
+CREATE TABLE [dbo].[COMPRA_ORDEN] (
+    idorden INT IDENTITY(1,1) PRIMARY KEY,
+    codigo_estado NVARCHAR(2) NULL,
+    codigo_documento NVARCHAR(3) NULL,
+    fecha_emision DATETIME NULL,
+    fecha_entrega DATETIME NULL,
+    fecha_vencimiento DATETIME NULL,
+    idpersona INT NULL,
+    local_exterior NVARCHAR(1) NULL,
+    codigo_moneda NVARCHAR(2) NULL,
+    flag_sin_interface NVARCHAR(1) NULL,
+    area_trabajo NVARCHAR(10) NULL,
+    codigo_forpag NVARCHAR(10) NULL,
+    direccion_entrega NVARCHAR(500) NULL,
+    incluye_impuesto NVARCHAR(1) NULL,
+    solicitante NVARCHAR(20) NULL,
+    tipo_cambio DECIMAL(18,4) NULL,
+    porc_impuesto DECIMAL(18,4) NULL,
+    titulo_uso NVARCHAR(200) NULL,
+    porcentaje DECIMAL(18,4) NULL,
+    idtipo_costeo_importacion INT NULL,
+    idtipo_embarque INT NULL,
+    importe_subtotal DECIMAL(18,4) NULL,
+    importe_descuento DECIMAL(18,4) NULL,
+    importe_impuesto DECIMAL(18,4) NULL,
+    importe_total DECIMAL(18,4) NULL
+)
+GO
+CREATE TABLE [dbo].[COMPRA_ORDEN_DETALLE] (
+    idorden INT NOT NULL,
+    codigo_producto NVARCHAR(50) NULL,
+    descripcion_articulo NVARCHAR(200) NULL,
+    marca NVARCHAR(100) NULL,
+    cantidad DECIMAL(18,4) NULL,
+    precio_unitario DECIMAL(18,4) NULL,
+    porc_descuento DECIMAL(18,4) NULL,
+    precio_total DECIMAL(18,4) NULL,
+    codigo_unimed NVARCHAR(2) NULL,
+    obs NVARCHAR(200) NULL,
+    idalmacen INT NULL,
+    fecha_entrega DATETIME NULL
+)
+GO
+CREATE TABLE [dbo].[COMPRA_ORDEN_DISTRIBUCION] (
+    idorden INT NOT NULL,
+    codigo_producto NVARCHAR(50) NULL,
+    idalmacen INT NULL,
+    centro_costo NVARCHAR(20) NULL,
+    cantidad_solicitada DECIMAL(18,4) NULL,
+    porcentaje INT NULL,
+    importe DECIMAL(18,4) NULL
+)
+GO
+CREATE TABLE [dbo].[COMPRA_ORDEN_CRITERIOS] (
+    idorden INT NOT NULL,
+    idcriterio INT NOT NULL,
+    observacion NVARCHAR(500) NULL,
+    flag_impresion NVARCHAR(1) NULL
+)
+GO

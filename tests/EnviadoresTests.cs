@@ -12,7 +12,7 @@ namespace RabbitMQ.Tests
 {
     public class EnviadoresTests
     {
-        static string Compact { get { return ConfigurationManager.ConnectionStrings["ConexionCompact"].ConnectionString; } }
+        static string Compact { get { return ConfigurationManager.ConnectionStrings["ConexionMQSQLCompact"].ConnectionString; } }
         static string Local { get { return ConfigurationManager.ConnectionStrings["ConexionLocal"].ConnectionString; } }
 
         static EnviadoresTests()

@@ -18,6 +18,7 @@ namespace SoluPos.BusinessEntities
         public string observacion { get; set; }
         public string Flag_Multiple { get; set; }
         public string Codigo_Estado { get; set; }
+        public string Codigo_forpag { get; set; }
         public List<ContactoBE> Contactos { get; set; }
         public List<ClienteCanalVenta> CanalVenta { get; set; }
 

@@ -1,7 +1,9 @@
 using System;
 using System.Configuration;
+using System.Data;
 using System.Data.SqlClient;
 using SoluPos.BusinessEntities;
+using SoluPos.BusinessEntities.RabbitMQ_BE;
 
 namespace SoluPos.BusinessLogic
 {
@@ -9,7 +11,7 @@ namespace SoluPos.BusinessLogic
     {
         private static string Conexion = ConfigurationManager.ConnectionStrings["Conexion"].ConnectionString;
 
-        // Graba los dos documentos con sus lineas (el segundo con origen en el primero) y sus cambios de estado.
+        // Graba los dos documentos con sus lineas (el segundo como destino del primero) y sus cambios de estado.
         // Con conexion y transaccion nulas abre y confirma las suyas. Devuelve el id del primero.
         public static int Nuevo(Kardex_BE BE, Kardex_BE BE2, SqlConnection conexion, SqlTransaction transaccion, string usuario)
         {
@@ -20,8 +22,12 @@ namespace SoluPos.BusinessLogic
             try
             {
                 BE.IdKardex = Grabar(BE, cn, tr, usuario);
-                BE2.Idkardex_origen = BE.IdKardex;
                 BE2.IdKardex = Grabar(BE2, cn, tr, usuario);
+                BE.Idkardex_destino = BE2.IdKardex;
+                SqlCommand cmd = new SqlCommand(" UPDATE KARDEX SET idkardex_destino = @idkardex_destino WHERE idkardex = @idkardex ", cn, tr);
+                cmd.Parameters.AddWithValue("@idkardex_destino", BE2.IdKardex);
+                cmd.Parameters.AddWithValue("@idkardex", BE.IdKardex);
+                cmd.ExecuteNonQuery();
                 Estados(BE, cn, tr);
                 Estados(BE2, cn, tr);
                 if (transaccion == null)
@@ -39,6 +45,71 @@ namespace SoluPos.BusinessLogic
                     cn.Dispose();
             }
             return BE.IdKardex;
+        }
+
+        public static Kardex_BE Obtener_Cabecera(int idkardex)
+        {
+            Kardex_BE BE = new Kardex_BE();
+            using (SqlConnection cn = new SqlConnection(Conexion))
+            using (SqlCommand cmd = new SqlCommand(" SELECT * FROM KARDEX WITH(NOLOCK) WHERE idkardex = @idkardex ", cn))
+            {
+                cmd.Parameters.AddWithValue("@idkardex", idkardex);
+                cn.Open();
+                using (SqlDataReader oReader = cmd.ExecuteReader())
+                {
+                    while (oReader.Read())
+                    {
+                        BE.IdKardex = Convert.ToInt32(oReader["idkardex"]);
+                        BE.idempresa = Convert.ToInt32(oReader["idempresa"]);
+                        BE.IdAlmacen = Convert.ToInt32(oReader["idalmacen"]);
+                        BE.IdMovimiento = Convert.ToInt32(oReader["idmovimiento"]);
+                        BE.Fecha = Convert.ToDateTime(oReader["fecha"]);
+                        BE.Fecha_traslado = Convert.ToDateTime(oReader["fecha_traslado"]);
+                        BE.Idkardex_origen = Convert.ToInt32(oReader["idkardex_origen"]);
+                        BE.Idalmacen_destino = Convert.ToInt32(oReader["idalmacen_destino"]);
+                        BE.Idkardex_destino = Convert.ToInt32(oReader["idkardex_destino"]);
+                        BE.Codigo_Estado = oReader["codigo_estado"].ToString();
+                    }
+                }
+            }
+            return BE;
+        }
+
+        public static DataTable Listar_Todos_Detalles(int idkardex, int idalmacen)
+        {
+            DataTable dt = new DataTable();
+            using (SqlConnection cn = new SqlConnection(Conexion))
+            using (SqlCommand cmd = new SqlCommand(" SELECT d.codigo_producto, d.cantidad FROM KARDEX_DETALLE d WITH(NOLOCK) INNER JOIN KARDEX k WITH(NOLOCK) ON k.idkardex = d.idkardex WHERE d.idkardex = @idkardex AND k.idalmacen = @idalmacen ", cn))
+            {
+                cmd.Parameters.AddWithValue("@idkardex", idkardex);
+                cmd.Parameters.AddWithValue("@idalmacen", idalmacen);
+                new SqlDataAdapter(cmd).Fill(dt);
+            }
+            return dt;
+        }
+
+        // linea de cola del item en el almacen; null si el filtro lo excluye
+        public static DetalleColaBE EnviarColasRabbitItem(string idalmacen, string idempresa, string tipo, string codigo_producto, int cantidad, string filtro)
+        {
+            using (SqlConnection cn = new SqlConnection(Conexion))
+            using (SqlCommand cmd = new SqlCommand(" SELECT a.descripcion FROM PRODUCTO a WITH(NOLOCK) INNER JOIN ALMACEN b WITH(NOLOCK) ON b.idalmacen = @idalmacen WHERE a.codigo_producto = @codigo_producto AND " + filtro, cn))
+            {
+                cmd.Parameters.AddWithValue("@idalmacen", Convert.ToInt32(idalmacen));
+                cmd.Parameters.AddWithValue("@codigo_producto", codigo_producto ?? "");
+                cn.Open();
+                object descripcion = cmd.ExecuteScalar();
+                if (descripcion == null)
+                    return null;
+
+                DetalleColaBE BE = new DetalleColaBE();
+                BE.IdAlmacen = Convert.ToInt32(idalmacen);
+                BE.IdEmpresa = Convert.ToInt32(idempresa);
+                BE.Tipo = tipo;
+                BE.Codigo_Producto = codigo_producto;
+                BE.Descripcion = descripcion.ToString();
+                BE.Cantidad = cantidad;
+                return BE;
+            }
         }
 
         private static int Grabar(Kardex_BE BE, SqlConnection cn, SqlTransaction tr, string usuario)

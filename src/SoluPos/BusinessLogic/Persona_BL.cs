@@ -75,6 +75,7 @@ namespace SoluPos.BusinessLogic
                 BE.observacion = dr["observacion"].ToString();
                 BE.Flag_Multiple = dr["flag_multiple"].ToString();
                 BE.Codigo_Estado = dr["codigo_estado"].ToString();
+                BE.Codigo_forpag = dr["codigo_forpag"].ToString();
             }
             return BE;
         }

@@ -417,6 +417,7 @@ namespace RabbitMQ
 
                     envia.sendQueue(colaMQ + valPrefijoNombreCola, detallesCola, "", valConexionMQ, valConexionLocalMQSQLCompact, valMaquina);
                 }
+                resultado = true;
             }
             catch (Exception ex)
             {

@@ -1,0 +1,6 @@
+namespace SoluPos.BusinessEntities
+{
+    public class Plan_Contable_BE
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace SoluPos.BusinessEntities
+{
+    public class Producto_BE
+    {
+        public class HijosBE
+        {
+        }
+    }
+}
