@@ -11,38 +11,32 @@ namespace SoluPos.BusinessLogic
     {
         private static string Conexion = ConfigurationManager.ConnectionStrings["Conexion"].ConnectionString;
 
-        // Graba los dos documentos con sus lineas (el segundo como destino del primero) y sus cambios de estado.
-        // Con conexion y transaccion nulas abre y confirma las suyas. Devuelve el id del primero.
+        // Graba los dos documentos con sus lineas (el segundo como destino del primero) y sus cambios de estado,
+        // en una transaccion propia (quienes llaman pasan conexion y transaccion nulas). Devuelve el id del primero.
         public static int Nuevo(Kardex_BE BE, Kardex_BE BE2, SqlConnection conexion, SqlTransaction transaccion, string usuario)
         {
-            SqlConnection cn = conexion ?? new SqlConnection(Conexion);
-            if (conexion == null)
+            using (SqlConnection cn = new SqlConnection(Conexion))
+            {
                 cn.Open();
-            SqlTransaction tr = transaccion ?? cn.BeginTransaction();
-            try
-            {
-                BE.IdKardex = Grabar(BE, cn, tr, usuario);
-                BE2.IdKardex = Grabar(BE2, cn, tr, usuario);
-                BE.Idkardex_destino = BE2.IdKardex;
-                SqlCommand cmd = new SqlCommand(" UPDATE KARDEX SET idkardex_destino = @idkardex_destino WHERE idkardex = @idkardex ", cn, tr);
-                cmd.Parameters.AddWithValue("@idkardex_destino", BE2.IdKardex);
-                cmd.Parameters.AddWithValue("@idkardex", BE.IdKardex);
-                cmd.ExecuteNonQuery();
-                Estados(BE, cn, tr);
-                Estados(BE2, cn, tr);
-                if (transaccion == null)
+                SqlTransaction tr = cn.BeginTransaction();
+                try
+                {
+                    BE.IdKardex = Grabar(BE, cn, tr, usuario);
+                    BE2.IdKardex = Grabar(BE2, cn, tr, usuario);
+                    BE.Idkardex_destino = BE2.IdKardex;
+                    SqlCommand cmd = new SqlCommand(" UPDATE KARDEX SET idkardex_destino = @idkardex_destino WHERE idkardex = @idkardex ", cn, tr);
+                    cmd.Parameters.AddWithValue("@idkardex_destino", BE2.IdKardex);
+                    cmd.Parameters.AddWithValue("@idkardex", BE.IdKardex);
+                    cmd.ExecuteNonQuery();
+                    Estados(BE, cn, tr);
+                    Estados(BE2, cn, tr);
                     tr.Commit();
-            }
-            catch (Exception ex)
-            {
-                if (transaccion == null)
+                }
+                catch (Exception ex)
+                {
                     tr.Rollback();
-                throw new Exception(ex.Message);
-            }
-            finally
-            {
-                if (conexion == null)
-                    cn.Dispose();
+                    throw new Exception(ex.Message);
+                }
             }
             return BE.IdKardex;
         }

@@ -9,12 +9,12 @@ namespace SoluPos.BusinessLogic
     {
         private static string Conexion = ConfigurationManager.ConnectionStrings["Conexion"].ConnectionString;
 
-        // lineas de los planes BA (listas de ids separadas por comas)
+        // lineas de los planes BA (listas de ids numericos separadas por comas, armadas por quien llama)
         public DataTable TraerPlanBAParaCola(string idplanes, string idplanes_ba)
         {
             DataTable dt = new DataTable();
             using (SqlConnection cn = new SqlConnection(Conexion))
-                new SqlDataAdapter(" SELECT * FROM PLAN_BA WITH(NOLOCK) WHERE idplan IN (" + Ids(idplanes) + ") AND idplan_ba IN (" + Ids(idplanes_ba) + ") ORDER BY idplan_ba ", cn).Fill(dt);
+                new SqlDataAdapter(" SELECT * FROM PLAN_BA WITH(NOLOCK) WHERE idplan IN (" + idplanes + ") AND idplan_ba IN (" + idplanes_ba + ") ORDER BY idplan_ba ", cn).Fill(dt);
             return dt;
         }
 
@@ -23,15 +23,10 @@ namespace SoluPos.BusinessLogic
             using (SqlConnection cn = new SqlConnection(Conexion))
             {
                 cn.Open();
-                SqlCommand cmd = new SqlCommand(" UPDATE PLAN_BA SET idorden = @idorden WHERE idplan_ba IN (" + Ids(planes) + ") ", cn);
+                SqlCommand cmd = new SqlCommand(" UPDATE PLAN_BA SET idorden = @idorden WHERE idplan_ba IN (" + planes + ") ", cn);
                 cmd.Parameters.AddWithValue("@idorden", idorden);
                 cmd.ExecuteNonQuery();
             }
-        }
-
-        private static string Ids(string lista)
-        {
-            return string.Join(",", Array.ConvertAll(lista.Split(','), id => int.Parse(id).ToString()));
         }
     }
 }
