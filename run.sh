@@ -4,6 +4,7 @@
 #   bash run.sh example [COLA]  el ejemplo (lee mensajes de la entrada estandar)
 set -e
 cd "$(dirname "$0")"
+exec 3<&0 </dev/null  # la entrada del llamador queda para el ejemplo; los demas comandos no la leen
 mkdir -p .run
 if ! rabbitmqctl -q status >/dev/null 2>&1; then rabbitmq-server -detached; fi
 for i in $(seq 60); do rabbitmqctl -q await_startup >/dev/null 2>&1 && break; sleep 2; done
@@ -18,6 +19,6 @@ if ! (echo > /dev/tcp/127.0.0.1/14331) 2>/dev/null; then
 fi
 case "$1" in
   test) dotnet test tests ;;
-  example) shift; dotnet build example -o .run/example -v q -nologo >/dev/null && mono .run/example/Ejemplo.exe "$@" ;;
+  example) shift; dotnet build example -o .run/example -v q -nologo >/dev/null && mono .run/example/Ejemplo.exe "$@" <&3 ;;
   *) echo "uso: bash run.sh test | example [COLA]"; exit 2 ;;
 esac
