@@ -42,6 +42,7 @@ namespace RabbitMQ.Tests
             string cola = "valida_doc_vta_up_slx_dev", respuesta = "confirma_doc_vta_down_slx_dev";
             string unico = Guid.NewGuid().ToString("N");
             int numero = new Random().Next(1, 1000000);
+            Ayuda.Vaciar(cola);
             Ayuda.Filas("INSERT INTO QUEUE_MQ([queue], IDORDER) VALUES('venta_asincrona_slx_dev', @p0)", "A" + unico);
             Ayuda.FilasEn(Ayuda.Base("torberio_faro"), "INSERT INTO CABECERA_DOCUMENTO VALUES(5, '01', 3, @p0)", numero);
             using (IConnection cn = Consumer.Fabrica().CreateConnection())
