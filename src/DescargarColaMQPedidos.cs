@@ -168,7 +168,7 @@ namespace RabbitMQ
                 }
                 catch (SqlException ex)
                 {
-
+                    throw;
                 }
             }
         }

@@ -139,7 +139,7 @@ namespace RabbitMQ
                 }
                 catch (SqlException ex)
                 {
-
+                    throw;
                 }
             }
 

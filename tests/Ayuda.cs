@@ -68,6 +68,19 @@ namespace RabbitMQ.Tests
                 return m.QueueDeclarePassive(cola).MessageCount;
         }
 
+        // con la base caida el mensaje no se pierde: sin ack, vuelve a la cola al salir
+        public static void SinBase(string cola, string mensaje, Action<string> downQueue, Action salir)
+        {
+            Vaciar(cola);
+            downQueue(ConfigurationManager.ConnectionStrings["SinServidor"].ConnectionString);
+            Publicar(cola, mensaje);
+            Thread.Sleep(4000);
+            salir();
+            Thread.Sleep(500);
+            Xunit.Assert.Equal(1u, Pendientes(cola));
+            Vaciar(cola);
+        }
+
         public static void Vaciar(string cola)
         {
             using (IConnection cn = Consumer.Fabrica().CreateConnection())

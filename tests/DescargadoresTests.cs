@@ -97,6 +97,7 @@ namespace RabbitMQ.Tests
 
             d.salir(cola);
             Assert.False(d.EstadoConexion());
+            Ayuda.SinBase(cola, sinVendedor, cn => d.downQueue(cola, cn, "PC-PRUEBA", false), () => d.salir(cola));
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Configuration;
 using System.Data;
+using System.Data.SqlClient;
 using System.Data.SqlServerCe;
 using System.IO;
 using System.Text;
@@ -87,6 +88,16 @@ namespace RabbitMQ.Tests
             });
             DataTable dt = Ayuda.Filas("SELECT * FROM QUEUE_MQ WHERE txt LIKE @p0", "%" + unico + "%");
             Assert.Equal(new object[] { "stock_prueba_new", "24", Environment.MachineName }, new[] { dt.Rows[0]["queue"], dt.Rows[0]["estado"], dt.Rows[0]["MAQUINA"] });
+
+            // en la transaccion del llamador: se deshace con ella
+            using (SqlConnection cn = new SqlConnection(Ayuda.Conexion))
+            {
+                cn.Open();
+                SqlTransaction tr = cn.BeginTransaction();
+                Assert.True(new EnviarColaMQ().sendQueueNew("stock_prueba_new", new { IDORDER = "T" + unico }, Ayuda.Conexion, tr));
+                tr.Rollback();
+            }
+            Assert.Empty(Ayuda.Filas("SELECT * FROM QUEUE_MQ WHERE txt LIKE @p0", "%T" + unico + "%").Rows);
         }
 
         [Fact]
@@ -148,7 +159,7 @@ namespace RabbitMQ.Tests
                 m.QueueBind(cola, marca, "transferencia_tda");
 
                 Assert.True(new EnviarColaExchange().sendQueueReenviov2("transferencia_tda", "{\"a\":1}", marca));
-                new EnviarColaExchange().sendQueueReenvioExchange("transferencia_tda", marca, new { a = 2 });
+                Assert.True(new EnviarColaExchange().sendQueueReenvioExchange("transferencia_tda", marca, new { a = 2 }));
                 new EnviarColaExchange().sendQueueReenvioExchange("otra_tda", marca, new { a = 3 });
                 Assert.Equal(new[] { "{\"a\":1}", "{\"a\":2}", null }, new[] { Recibir(m, cola), Recibir(m, cola), Recibir(m, cola) });
             });

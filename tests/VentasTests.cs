@@ -22,6 +22,7 @@ namespace RabbitMQ.Tests
             Ayuda.Publicar(cola, "{\"IDECOMMERCE\":\"E" + unico + "\",\"IDORDER\":\"1002\",\"IdPersona\":22,\"Idvendedor\":7}");
             DataTable dt = Ayuda.Esperar(2, "SELECT * FROM QUEUE_MQ WHERE IDECOMMERCE = @p0 ORDER BY id", "E" + unico);
             d.salir(cola);
+            Ayuda.SinBase(cola, "{\"IDECOMMERCE\":\"E" + unico + "\",\"IDORDER\":\"1003\",\"IdPersona\":23,\"Idvendedor\":0}", cn => d.downQueue(cola, cn, "PC-PRUEBA", false), () => d.salir(cola));
 
             Assert.Equal(2, dt.Rows.Count);
             Assert.Equal(new object[] { "1001", "21", "26", "5" }, new[] { dt.Rows[0]["IDORDER"], dt.Rows[0]["idpersona"], dt.Rows[0]["estado"], dt.Rows[0]["tipo"] });
@@ -73,6 +74,7 @@ namespace RabbitMQ.Tests
                 BasicGetResult r1 = m.BasicGet(respuesta, true), r2 = m.BasicGet(respuesta, true);
                 Assert.Equal(dt.Rows[1]["txt"], Encoding.UTF8.GetString(r1.Body));
                 Assert.Equal(dt.Rows[3]["txt"], Encoding.UTF8.GetString(r2.Body));
+                Ayuda.SinBase(cola, "{\"IDORDER\":\"C" + unico + "\",\"COD_MARCA\":\"" + marca + "\"}", c => d.downQueue(cola, marca, c, "PC-PRUEBA", "_dev", false), () => d.salir(cola, marca));
             }
         }
 
@@ -100,6 +102,7 @@ namespace RabbitMQ.Tests
             Ayuda.Publicar(cola, Venta(unico, 346));
             RevisarVentas(unico);
             d.salir(cola);
+            Ayuda.SinBase(cola, Venta(unico, 347), cn => d.downQueue(cola, cn, "PC-PRUEBA", false), () => d.salir(cola));
         }
 
         [Fact]
@@ -119,6 +122,7 @@ namespace RabbitMQ.Tests
             RevisarVentas(unico);
             d.salir(cola);
             Assert.False(d.EstadoConexion());
+            Ayuda.SinBase(cola, Venta(unico, 347), cn => d.downQueue(cola, cn, "PC-PRUEBA", marca, false), () => d.salir(cola));
 
             Exception ex = Assert.ThrowsAny<Exception>(() => new DescargarColaVentasExchange().downQueue(cola, Ayuda.Conexion, "PC-PRUEBA", "amq.direct", false));
             Assert.Contains("Torberio Online | Error : " + ex.Message, Ayuda.WhatsApp());

@@ -97,7 +97,7 @@ namespace RabbitMQ
             vnumero_doc = BE.NUMERO_DOCUMENTO;
             vcodigo_documento = BE.CODIGO_DOCUMENTO;
 
-
+            SqlConnection SqlConnex = null, SqlConnex2 = null, SqlConnex3 = null, SqlConnex4 = null;
             try
             {
                 if (nombrecola == "valida_doc_vta_up_slx" || nombrecola == "valida_doc_vta_up_slx_dev")
@@ -106,7 +106,7 @@ namespace RabbitMQ
 
                     string CadenaIdHash = GetMd5Hash(md5Hash, cadena);
 
-                    SqlConnection SqlConnex = new SqlConnection(Connexion);
+                    SqlConnex = new SqlConnection(Connexion);
                     query = " INSERT INTO QUEUE_MQ([queue],fecha,txt,idqueue,estado,IDECOMMERCE,IDORDER,tipo,idpersona,fechaproceso,MAQUINA,[IDHASH],IDMESSAGE,destination) VALUES(@queue ,getdate() , @txt,'1','42','0',@idorder,'3',@idpersona,GETDATE(),@maquina,@idhash,NULL,'NULL') ";
                     SqlConnex.Open();
                     command = new SqlCommand(query, SqlConnex);
@@ -122,7 +122,7 @@ namespace RabbitMQ
 
               
 
-                    SqlConnection SqlConnex3 = new SqlConnection(Connexion);
+                    SqlConnex3 = new SqlConnection(Connexion);
 
                     query = " SELECT CASE WHEN ISNULL(COUNT(IDORDER),0) = 0 THEN 'N' ELSE 'S' END  AS FLAG_QUEUE" +
                     " FROM QUEUE_MQ WITH(NOLOCK) WHERE IDORDER = @idorder and [queue]=@queue";
@@ -134,7 +134,7 @@ namespace RabbitMQ
                     SqlConnex3.Close();
                     BE.FLAG_QUEUE = RESPUESTA_QUEUE;
 
-                    SqlConnection SqlConnex4 = new SqlConnection(Connexion);
+                    SqlConnex4 = new SqlConnection(Connexion);
 
                     query = " SELECT CASE WHEN ISNULL(COUNT(NUMERO_DOCUMENTO),0) = 0 THEN 'N' ELSE 'S' END  AS FLAG_VALIDA" +
                   " FROM torberio_faro.[dbo].CABECERA_DOCUMENTO WITH(NOLOCK) WHERE IDSUCURSAL = @idsucursal AND CODIGO_DOCUMENTO = @codigo_documento AND NUMERO_SERIE = @numero_serie AND NUMERO_DOCUMENTO = @numero_documento";
@@ -151,7 +151,7 @@ namespace RabbitMQ
                     EnviarColaRespuestaMQ ol = new EnviarColaRespuestaMQ();
                     string vnombrecola = "confirma_doc_vta_down_slx" + prefix;
 
-                    SqlConnection SqlConnex2 = new SqlConnection(Connexion);
+                    SqlConnex2 = new SqlConnection(Connexion);
 
                     string json_COLA = new JavaScriptSerializer().Serialize(BE);
 
@@ -175,6 +175,14 @@ namespace RabbitMQ
             }
             catch (SqlException e)
             {
+                throw;
+            }
+            finally
+            {
+                if (SqlConnex != null) SqlConnex.Dispose();
+                if (SqlConnex2 != null) SqlConnex2.Dispose();
+                if (SqlConnex3 != null) SqlConnex3.Dispose();
+                if (SqlConnex4 != null) SqlConnex4.Dispose();
             }
         }
             static string GetMd5Hash(MD5 md5Hash, string input)

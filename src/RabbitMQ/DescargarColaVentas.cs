@@ -101,6 +101,7 @@ namespace RabbitMQ
             }
             catch (SqlException)
             {
+                throw;
             }
             finally
             {

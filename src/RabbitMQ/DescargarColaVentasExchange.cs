@@ -118,6 +118,7 @@ namespace RabbitMQ
             }
             catch (SqlException)
             {
+                throw;
             }
             finally
             {

@@ -50,9 +50,12 @@ namespace RabbitMQ
             {
                 throw new Exception(eDownload2.Message);
             }
-            if (producer != null)
+            finally
             {
-                producer.Dispose();
+                if (producer != null)
+                {
+                    producer.Dispose();
+                }
             }
             
             return eDownload;
@@ -75,7 +78,10 @@ namespace RabbitMQ
             {
                 throw new Exception(eDownload2.Message);
             }
-            producertda.Dispose();
+            finally
+            {
+                producertda.Dispose();
+            }
 
             return eDownload;
         }
@@ -104,6 +110,7 @@ namespace RabbitMQ
 
                         var body = Encoding.UTF8.GetBytes(vmessage);
                         channel.BasicPublish(Cod_Marca, cola, null, body);
+                        eDownload = true;
                     }
                 }
             }
@@ -131,7 +138,11 @@ namespace RabbitMQ
             {
                 throw new Exception(eDownload2.Message);
             }
-            producer.Dispose();
+            finally
+            {
+                if (producer != null)
+                    producer.Dispose();
+            }
             return eDownload;
         }
 
@@ -160,6 +171,7 @@ namespace RabbitMQ
             catch (SqlException ex)
             {
                 MessageBox.Show(ex.Message);
+                throw;
             }
             finally
             {

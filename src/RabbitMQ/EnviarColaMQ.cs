@@ -46,9 +46,12 @@ namespace RabbitMQ
             {
                 throw new Exception(eDownload2.Message);
             }
-            if (producer != null)
+            finally
             {
-                producer.Dispose();
+                if (producer != null)
+                {
+                    producer.Dispose();
+                }
             }
            
             
@@ -74,9 +77,12 @@ namespace RabbitMQ
             {
                 throw new Exception(eDownload2.Message);
             }
-            if (producer != null)
+            finally
             {
-                producer.Dispose();
+                if (producer != null)
+                {
+                    producer.Dispose();
+                }
             }
 
 
@@ -102,7 +108,10 @@ namespace RabbitMQ
             {
                 throw new Exception(eDownload2.Message);
             }
-            producer.Dispose();
+            finally
+            {
+                producer.Dispose();
+            }
             return eDownload;
         }
 
@@ -123,7 +132,11 @@ namespace RabbitMQ
             {
                 throw new Exception(eDownload2.Message);
             }
-            producer.Dispose();
+            finally
+            {
+                if (producer != null)
+                    producer.Dispose();
+            }
             return eDownload;
         }
 
@@ -149,7 +162,10 @@ namespace RabbitMQ
             db.AddInParameter(sql, "@idhash", DbType.String, CadenaIdHash);
             try
             {
-                db.ExecuteNonQuery(sql);
+                if (transaction != null)
+                    db.ExecuteNonQuery(sql, transaction);
+                else
+                    db.ExecuteNonQuery(sql);
                 sql.Dispose();
             }
             catch (Exception e)
@@ -182,6 +198,7 @@ namespace RabbitMQ
             catch (SqlException ex)
             {
                 MessageBox.Show(ex.Message);
+                throw;
             }
             finally
             {

@@ -19,11 +19,19 @@ namespace RabbitMQ
             nombrecola = cola;
             exchange = Cod_Marca;
             connection = Consumer.Fabrica().CreateConnection();
-            model = connection.CreateModel();
-            if (Cod_Marca == "")
-                model.QueueDeclare(cola, true, false, false, null);
-            else
-                model.ExchangeDeclare(Cod_Marca, "topic");
+            try
+            {
+                model = connection.CreateModel();
+                if (Cod_Marca == "")
+                    model.QueueDeclare(cola, true, false, false, null);
+                else
+                    model.ExchangeDeclare(Cod_Marca, "topic");
+            }
+            catch (Exception)
+            {
+                connection.Close();
+                throw;
+            }
         }
 
         public void SendMessage(byte[] message)

@@ -1,6 +1,6 @@
 // Stand-in for Enterprise Library Data (Microsoft.Practices.EnterpriseLibrary.Data), which is not served.
 // Only the members the senders call: Database and Sql.SqlDatabase with GetSqlStringCommand,
-// AddInParameter and ExecuteNonQuery, doing the work through System.Data.SqlClient.
+// AddInParameter and ExecuteNonQuery (alone or in the caller's transaction), doing the work through System.Data.SqlClient.
 using System.Data;
 using System.Data.Common;
 using System.Data.SqlClient;
@@ -44,6 +44,14 @@ namespace Microsoft.Practices.EnterpriseLibrary.Data
                 command.Connection = connection;
                 return command.ExecuteNonQuery();
             }
+        }
+
+        // dentro de la transaccion del llamador, en su conexion
+        public int ExecuteNonQuery(DbCommand command, DbTransaction transaction)
+        {
+            command.Connection = transaction.Connection;
+            command.Transaction = transaction;
+            return command.ExecuteNonQuery();
         }
     }
 }

@@ -2,7 +2,8 @@
 // A small TDS server on 127.0.0.1 that hands the T-SQL it receives on to SQLite (Microsoft.Data.Sqlite):
 // one SQLite file per database name (Initial Catalog), created with the project's schema when new.
 // Only the protocol subset that System.Data.SqlClient uses here and only the T-SQL forms the
-// project's SQL uses are handled.
+// project's SQL uses are handled. A transaction (BeginTransaction) runs on its own SQLite connection
+// and holds the other sessions back until it commits or rolls back.
 // Usage: dotnet SqlServer.dll <port> <data folder> <schema.sql>
 using System.Net;
 using System.Net.Sockets;
@@ -14,6 +15,7 @@ class Program
 {
     static string carpeta, esquema;
     static readonly object bloqueo = new object();
+    static Sesion duena; // la sesion con una transaccion abierta
 
     static void Main(string[] args)
     {
@@ -96,40 +98,46 @@ class Program
     }
 
     // Runs one request; returns the result sets and the rows changed.
-    static long Ejecutar(string baseDatos, string sql, List<KeyValuePair<string, object>> parametros, List<Resultado> resultados)
+    static long Ejecutar(Sesion sesion, string sql, List<KeyValuePair<string, object>> parametros, List<Resultado> resultados)
     {
         lock (bloqueo)
         {
-            using var cn = Abrir(baseDatos);
-            using var cmd = cn.CreateCommand();
-            cmd.CommandText = Traducir(sql, cn, baseDatos);
-            foreach (var p in parametros)
+            while (duena != null && duena != sesion) Monitor.Wait(bloqueo);
+            string baseDatos = sesion.baseDatos;
+            SqliteConnection cn = sesion.transaccion ?? Abrir(baseDatos);
+            try
             {
-                if (cmd.CommandText.IndexOf(p.Key, StringComparison.OrdinalIgnoreCase) < 0) continue;
-                cmd.Parameters.AddWithValue(p.Key, p.Value ?? DBNull.Value);
-            }
-            long antes = Cambios(cn);
-            using (var lector = cmd.ExecuteReader())
-            {
-                do
+                using var cmd = cn.CreateCommand();
+                cmd.CommandText = Traducir(sql, cn, baseDatos);
+                foreach (var p in parametros)
                 {
-                    if (lector.FieldCount == 0) continue;
-                    var r = new Resultado();
-                    for (int i = 0; i < lector.FieldCount; i++)
+                    if (cmd.CommandText.IndexOf(p.Key, StringComparison.OrdinalIgnoreCase) < 0) continue;
+                    cmd.Parameters.AddWithValue(p.Key, p.Value ?? DBNull.Value);
+                }
+                long antes = Cambios(cn);
+                using (var lector = cmd.ExecuteReader())
+                {
+                    do
                     {
-                        r.Nombres.Add(lector.GetName(i));
-                        r.Tipos.Add(lector.GetDataTypeName(i) ?? "");
-                    }
-                    while (lector.Read())
-                    {
-                        var fila = new object[lector.FieldCount];
-                        lector.GetValues(fila);
-                        r.Filas.Add(fila);
-                    }
-                    resultados.Add(r);
-                } while (lector.NextResult());
+                        if (lector.FieldCount == 0) continue;
+                        var r = new Resultado();
+                        for (int i = 0; i < lector.FieldCount; i++)
+                        {
+                            r.Nombres.Add(lector.GetName(i));
+                            r.Tipos.Add(lector.GetDataTypeName(i) ?? "");
+                        }
+                        while (lector.Read())
+                        {
+                            var fila = new object[lector.FieldCount];
+                            lector.GetValues(fila);
+                            r.Filas.Add(fila);
+                        }
+                        resultados.Add(r);
+                    } while (lector.NextResult());
+                }
+                return Cambios(cn) - antes;
             }
-            return Cambios(cn) - antes;
+            finally { if (cn != sesion.transaccion) cn.Dispose(); }
         }
     }
 
@@ -145,7 +153,8 @@ class Program
     class Sesion
     {
         readonly NetworkStream red;
-        string baseDatos = "master";
+        public string baseDatos = "master";
+        public SqliteConnection transaccion;
 
         public Sesion(NetworkStream red) { this.red = red; }
 
@@ -156,14 +165,17 @@ class Program
                 while (true)
                 {
                     byte tipo;
-                    byte[] datos = Leer(out tipo);
+                    bool reinicio;
+                    byte[] datos = Leer(out tipo, out reinicio);
                     if (datos == null) return;
+                    if (reinicio) lock (bloqueo) Terminar("ROLLBACK");
                     switch (tipo)
                     {
                         case 0x12: PreLogin(); break;
                         case 0x10: Login(datos); break;
                         case 0x01: Lote(datos); break;
                         case 0x03: Rpc(datos); break;
+                        case 0x0E: Transaccion(datos); break;
                         case 0x06: { var s = new MemoryStream(); Done(s, 0x20, 0, 0); Enviar(s.ToArray()); break; }
                         default: { var s = new MemoryStream(); Done(s, 0, 0, 0); Enviar(s.ToArray()); break; }
                     }
@@ -171,18 +183,52 @@ class Program
             }
             catch (IOException) { }
             catch (SocketException) { }
-            finally { red.Close(); }
+            finally { lock (bloqueo) Terminar("ROLLBACK"); red.Close(); }
         }
 
-        byte[] Leer(out byte tipo)
+        // TM_BEGIN_XACT (5), TM_COMMIT_XACT (7), TM_ROLLBACK_XACT (8)
+        void Transaccion(byte[] d)
+        {
+            int pedido = BitConverter.ToUInt16(d, SaltarCabeceras(d));
+            lock (bloqueo)
+            {
+                if (pedido == 5)
+                {
+                    while (duena != null && duena != this) Monitor.Wait(bloqueo);
+                    Terminar("ROLLBACK");
+                    transaccion = Abrir(baseDatos);
+                    using (var cmd = transaccion.CreateCommand()) { cmd.CommandText = "BEGIN"; cmd.ExecuteNonQuery(); }
+                    duena = this;
+                }
+                else if (pedido == 7 || pedido == 8) Terminar(pedido == 7 ? "COMMIT" : "ROLLBACK");
+            }
+            var s = new MemoryStream();
+            Done(s, 0, 0, 0);
+            Enviar(s.ToArray());
+        }
+
+        // bajo el bloqueo: cierra la transaccion abierta, si la hay, y deja pasar a las demas sesiones
+        void Terminar(string fin)
+        {
+            if (transaccion == null) return;
+            using (var cmd = transaccion.CreateCommand()) { cmd.CommandText = fin; cmd.ExecuteNonQuery(); }
+            transaccion.Dispose();
+            transaccion = null;
+            duena = null;
+            Monitor.PulseAll(bloqueo);
+        }
+
+        byte[] Leer(out byte tipo, out bool reinicio)
         {
             var todo = new MemoryStream();
             tipo = 0;
+            reinicio = false;
             while (true)
             {
                 byte[] cabecera = Exacto(8);
                 if (cabecera == null) return null;
                 tipo = cabecera[0];
+                reinicio |= (cabecera[1] & 0x08) != 0;
                 int largo = (cabecera[2] << 8) | cabecera[3];
                 byte[] cuerpo = Exacto(largo - 8);
                 if (cuerpo == null) return null;
@@ -366,7 +412,7 @@ class Program
             var resultados = new List<Resultado>();
             try
             {
-                long cambios = Ejecutar(baseDatos, sql, parametros, resultados);
+                long cambios = Ejecutar(this, sql, parametros, resultados);
                 foreach (var r in resultados)
                 {
                     Escribir(s, r);
