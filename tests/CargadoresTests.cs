@@ -82,7 +82,7 @@ namespace RabbitMQ.Tests
             Assert.Equal("Jr. Nuevo 5", Fila("SELECT * FROM PERSONA WHERE numero_identidad = @p0", documento)["direccion_entrega"]);
             p = UltimoPedido(documento);
             Assert.Equal(c["idpersona"], p["IDPERSONA"]);
-            Assert.Equal(new[] { 80m, 20m, 20m, 67.80m, 12.20m }, new[] { Dec(p["IMPORTE_TOTAL"]), Dec(p["IMPORTE_DESCUENTO"]), Dec(p["PORC_DESCUENTO"]), Dec(p["IMPORTE_NETO"]), Dec(p["IMPORTE_IMPUESTO"]) });
+            Assert.Equal(new[] { 98m, 20m, 16.95m, 83.05m, 14.95m }, new[] { Dec(p["IMPORTE_TOTAL"]), Dec(p["IMPORTE_DESCUENTO"]), Dec(p["PORC_DESCUENTO"]), Dec(p["IMPORTE_NETO"]), Dec(p["IMPORTE_IMPUESTO"]) });
             d = Fila("SELECT * FROM PEDIDOS_DETALLE WHERE IDPEDIDO = @p0", p["IDPEDIDO"]);
             Assert.Equal(new[] { 118m, 100m, 18m }, new[] { Dec(d["IMPORTE_TOTAL"]), Dec(d["IMPORTE_NETO"]), Dec(d["IMPORTE_IMPUESTO"]) });
         }
@@ -157,11 +157,11 @@ namespace RabbitMQ.Tests
             Ayuda.Filas("DELETE FROM CARACTERISTICA_ITEM; INSERT INTO CARACTERISTICA_ITEM VALUES(18, 1, 'SMALL', 'S'); INSERT INTO CARACTERISTICA_ITEM VALUES(18, 2, 'MEDIUM', 'M'); INSERT INTO CARACTERISTICA_ITEM VALUES(18, 3, 'ESTANDAR', 'ES')");
             Ayuda.Filas("DELETE FROM PARAMETROS_COMPRAS; INSERT INTO PARAMETROS_COMPRAS VALUES(30, 60, 2, 4); DELETE FROM CRITERIOS_EXTERIOR; INSERT INTO CRITERIOS_EXTERIOR VALUES(1, 'Embalaje', 'S'); INSERT INTO CRITERIOS_EXTERIOR VALUES(2, 'Rotulado', 'N'); INSERT INTO TIPO_CAMBIO VALUES('02', '2020-01-01', 3.75)");
             Ayuda.Filas("INSERT INTO PERSONA(idpersona, idempresa, persona, codigo_forpag, direccion_entrega) VALUES(@p0, 1, 'Textil SAC', 'F30', 'Av. Argentina 1'); INSERT INTO PERSONA(idpersona, idempresa, persona, codigo_forpag, direccion_entrega) VALUES(@p1, 1, 'Import Co', '', 'Shanghai')", local, exterior);
-            Ayuda.Filas("INSERT INTO FACTOR_IMPORTACION_PROVEEDOR VALUES(@p0, 'S', 1.25, 0, 0, 0); INSERT INTO COMPRA_ORDEN_DISTRIBUCION VALUES(0, @p1, 1, 'CC01', 0, 100, 50)", exterior, padre + "1NES");
-            const string linea = "INSERT INTO PLAN_BA(idplan, idplan_ba, titulo, codigo_solicitante, idproveedor, idalmacen, fecha_compra_oc, origen, codigo_padre, nombre_estilo, tallas, marca, color, color_abreviado, idcolor, pvp, costo_unit_me_ajus, unds1, unds2, unds_totales, idsubcategoria, idMaterial) VALUES(@p0, @p1, 'Plan ', 'S01', @p2, @p3, '2026-12-20', @p4, @p5, 'Polo', @p6, 'MARCA', 'NEGRO', 'NE', 5, 49.9, 10, 2, 3, 5, 0, 0)";
-            Ayuda.Filas(linea, plan, 1, local, 1, "LOCAL", padre + "1", "S-M");
-            Ayuda.Filas(linea, plan, 2, local, 1, "LOCAL", padre + "2", "ESTANDAR");
-            Ayuda.Filas(linea, plan, 3, exterior, 2, "IMPORTADO", padre + "3", "M");
+            Ayuda.Filas("INSERT INTO FACTOR_IMPORTACION_PROVEEDOR VALUES(@p0, 'S', 1.25, 0, 0, 0); INSERT INTO FACTOR_IMPORTACION_PROVEEDOR VALUES(@p2, 'N', 0, 60, 1.4, 1.1); INSERT INTO PRODUCTO_MASIVO(codigo_producto, idempresa) VALUES(@p3, 2); INSERT INTO COMPRA_ORDEN_DISTRIBUCION VALUES(0, @p1, 1, 'CC01', 0, 100, 50)", exterior, padre + "1NES", local, "OTRA" + plan);
+            const string linea = "INSERT INTO PLAN_BA(idplan, idplan_ba, titulo, codigo_solicitante, idproveedor, idalmacen, fecha_compra_oc, origen, codigo_padre, nombre_estilo, tallas, marca, color, color_abreviado, idcolor, pvp, costo_unit_me_ajus, unds1, unds2, unds_totales, idsubcategoria, idMaterial, porcentaje_dscto) VALUES(@p0, @p1, 'Plan ', 'S01', @p2, @p3, '2026-12-20', @p4, @p5, 'Polo', @p6, 'MARCA', 'NEGRO', 'NE', 5, 49.9, 10, 2, 3, @p7, 0, 0, @p8)";
+            Ayuda.Filas(linea, plan, 1, local, 1, "LOCAL", padre + "1", "S-M", 5, 10);
+            Ayuda.Filas(linea, plan, 2, local, 1, "LOCAL", padre + "2", "ESTANDAR", 2, DBNull.Value);
+            Ayuda.Filas(linea, plan, 3, exterior, 2, "IMPORTADO", padre + "3", "M", 2, DBNull.Value);
 
             Assert.True(new CargarDataTorbeRioMQ().CargarDataPlanBA("[{\"idplan\":" + plan + ",\"idplan_ba\":1},{\"idplan\":" + plan + ",\"idplan_ba\":2},{\"idplan\":" + plan + ",\"idplan_ba\":3}]"));
 
@@ -174,11 +174,15 @@ namespace RabbitMQ.Tests
             Assert.NotEqual(planes.Rows[0]["idorden"], planes.Rows[2]["idorden"]);
             DataRow ol = Fila("SELECT * FROM COMPRA_ORDEN WHERE idorden = @p0", planes.Rows[0]["idorden"]);
             DataRow oe = Fila("SELECT * FROM COMPRA_ORDEN WHERE idorden = @p0", planes.Rows[2]["idorden"]);
-            Assert.Equal(new object[] { local, "L", "01", "F30", new DateTime(2027, 1, 19), 0m }, new[] { ol["idpersona"], ol["local_exterior"], ol["codigo_moneda"], ol["codigo_forpag"], ol["fecha_vencimiento"], Dec(ol["porcentaje"]) });
+            Assert.Equal(new object[] { local, "L", "01", "F30", new DateTime(2027, 1, 19), 1.4m }, new[] { ol["idpersona"], ol["local_exterior"], ol["codigo_moneda"], ol["codigo_forpag"], ol["fecha_vencimiento"], Dec(ol["porcentaje"]) });
+            Assert.Equal(new[] { 70m, 5m, 12.6m, 70m }, new[] { Dec(ol["importe_subtotal"]), Dec(ol["importe_descuento"]), Dec(ol["importe_impuesto"]), Dec(ol["importe_total"]) });
+            Assert.Equal("", oe["codigo_forpag"]);
+            Assert.Equal(1, Ayuda.Filas("SELECT * FROM PRODUCTO_MASIVO WHERE codigo_producto = @p0", "OTRA" + plan).Rows.Count);
             Assert.Equal(new object[] { exterior, "E", "02", 3.75m, new DateTime(2027, 2, 18), 1.25m }, new[] { oe["idpersona"], oe["local_exterior"], oe["codigo_moneda"], Dec(oe["tipo_cambio"]), oe["fecha_vencimiento"], Dec(oe["porcentaje"]) });
 
             DataTable dl = Ayuda.Filas("SELECT * FROM COMPRA_ORDEN_DETALLE WHERE idorden = @p0 ORDER BY codigo_producto", ol["idorden"]);
             Assert.Equal(new object[] { padre + "1NEM", 3m, padre + "1NES", 2m, padre + "2NEES", 2m }, new object[] { dl.Rows[0]["codigo_producto"], Dec(dl.Rows[0]["cantidad"]), dl.Rows[1]["codigo_producto"], Dec(dl.Rows[1]["cantidad"]), dl.Rows[2]["codigo_producto"], Dec(dl.Rows[2]["cantidad"]) });
+            Assert.Equal(new[] { 30m, 20m, 20m }, new[] { Dec(dl.Rows[0]["precio_total"]), Dec(dl.Rows[1]["precio_total"]), Dec(dl.Rows[2]["precio_total"]) });
             Assert.Equal("CC01", Fila("SELECT * FROM COMPRA_ORDEN_DISTRIBUCION WHERE idorden = @p0", ol["idorden"])["centro_costo"]);
             Assert.Equal(0, Ayuda.Filas("SELECT * FROM COMPRA_ORDEN_CRITERIOS WHERE idorden = @p0", ol["idorden"]).Rows.Count);
             Assert.Equal(2, Ayuda.Filas("SELECT * FROM COMPRA_ORDEN_CRITERIOS WHERE idorden = @p0", oe["idorden"]).Rows.Count);

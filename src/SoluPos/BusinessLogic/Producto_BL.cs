@@ -9,13 +9,15 @@ namespace SoluPos.BusinessLogic
     {
         private static string Conexion = ConfigurationManager.ConnectionStrings["Conexion"].ConnectionString;
 
-        // deja en PRODUCTO_MASIVO cada fila generada, con su codigo: padre + color + talla
+        // deja en PRODUCTO_MASIVO (en lugar de las que tenia la empresa) cada fila generada, con su codigo: padre + color + talla
         public static void CargaProductoMasivo(ref DataTable tabla, int idempresa)
         {
             using (SqlConnection cn = new SqlConnection(Conexion))
             {
                 cn.Open();
-                new SqlCommand(" DELETE FROM PRODUCTO_MASIVO ", cn).ExecuteNonQuery();
+                SqlCommand borrar = new SqlCommand(" DELETE FROM PRODUCTO_MASIVO WHERE idempresa = @idempresa ", cn);
+                borrar.Parameters.AddWithValue("@idempresa", idempresa);
+                borrar.ExecuteNonQuery();
                 foreach (DataRow fila in tabla.Rows)
                 {
                     fila["CODIGO_HIJO"] = fila["CODIGO_PRODUCTO"].ToString() + fila["ABR_COLOR"].ToString() + fila["ABR_TALLA"].ToString();

@@ -18,7 +18,7 @@ namespace SoluPos.BusinessLogic
                 cmd.Parameters.AddWithValue("@fecha", fecha);
                 cn.Open();
                 object venta = cmd.ExecuteScalar();
-                return venta == null ? 1 : Convert.ToDecimal(venta);
+                return venta == null || venta == DBNull.Value ? 1 : Convert.ToDecimal(venta);
             }
         }
     }

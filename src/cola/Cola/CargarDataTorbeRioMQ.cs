@@ -254,7 +254,7 @@ namespace RabbitMQ
                             detalle.IMPORTE_TOTAL = detalle.IMPORTE_NETO + detalle.IMPORTE_IMPUESTO;
                             detalle.PORCENTAJE_IMPUESTO = PORCENTAJE_IMPUESTO;
 
-                            Total += detalle.IMPORTE_NETO;
+                            Total += detalle.IMPORTE_TOTAL;
                         }
                     }
                 }
@@ -636,6 +636,7 @@ namespace RabbitMQ
             foreach (var grp in groupedRows)
             {
                 DataTable dtGrupos = grp.CopyToDataTable();
+                objOrden = new Compra_Orden_BE();
                 int row_count = 0;
                 int diasVencimiento = 0;
 
@@ -735,7 +736,7 @@ namespace RabbitMQ
                                 {
                                     objOrden.Porcentaje = decimal.Parse(dtFactor.Rows[0]["factorestandar"].ToString());
                                 }
-                                else if (objOrden.Importe_Total >= decimal.Parse(dtFactor.Rows[0]["mayorigual"].ToString()))
+                                else if (dtGrupos.AsEnumerable().Sum(r => decimal.Parse(r["unds_totales"].ToString()) * decimal.Parse(r["costo_unit_me_ajus"].ToString())) >= decimal.Parse(dtFactor.Rows[0]["mayorigual"].ToString()))
                                 {
                                     objOrden.Porcentaje = decimal.Parse(dtFactor.Rows[0]["factorgrande"].ToString());
                                 }
@@ -778,13 +779,13 @@ namespace RabbitMQ
 
                         if (row["porcentaje_dscto"].ToString() != "") 
                         { 
-                            importeDescuento = importeDescuento + decimal.Parse(row["porcentaje_dscto"].ToString());
+                            importeDescuento = importeDescuento + (objDetallesOrden.Cantidad * objDetallesOrden.Precio_Unitario * decimal.Parse(row["porcentaje_dscto"].ToString()) / 100);
                             objDetallesOrden.Porc_Descuento = decimal.Parse(row["porcentaje_dscto"].ToString());
                         }
                         
-                        objDetallesOrden.Precio_Total = decimal.Parse(row["unds_totales"].ToString()) * decimal.Parse(row["costo_unit_me_ajus"].ToString());
+                        objDetallesOrden.Precio_Total = objDetallesOrden.Cantidad * decimal.Parse(row["costo_unit_me_ajus"].ToString());
 
-                        importeTotal = importeTotal + (decimal.Parse(row["unds_totales"].ToString()) * decimal.Parse(row["costo_unit_me_ajus"].ToString()));
+                        importeTotal = importeTotal + (objDetallesOrden.Cantidad * decimal.Parse(row["costo_unit_me_ajus"].ToString()));
 
                         objDetallesOrden.Codigo_UniMed = "01";
                         objDetallesOrden.Obs = "Creado desde BA";
@@ -798,7 +799,7 @@ namespace RabbitMQ
                         int dc_count = 0;
                         List<Compra_Orden_BE.DetalleBE.DetalleDistribucionBE> listaDistribucion = new List<Compra_Orden_BE.DetalleBE.DetalleDistribucionBE>();
                         Compra_Orden_BE.DetalleBE.DetalleDistribucionBE objDetalleDistribucion;
-                        DataRow[] dtItemsEncontrados = dtOrdenDetalles.Select("codigo_producto='" + row["codigo_padre"].ToString() + row["color_abreviado"].ToString() + valor + "' and idalmacen=" + row["idalmacen"] + "");
+                        DataRow[] dtItemsEncontrados = dtOrdenDetalles.Select("codigo_producto='" + drHijo["codigo_producto"].ToString() + "' and idalmacen=" + row["idalmacen"] + "");
 
                             foreach (System.Data.DataRow fila in dtItemsEncontrados)
                             {
@@ -834,10 +835,10 @@ namespace RabbitMQ
                         objOrden.Detalles = listaDetalle;
                     } //end foreach hijos
                 }//end grupos
-                objOrden.Importe_SubTotal = (importeTotal) * (porcentajeIgv) / 100;
+                objOrden.Importe_SubTotal = importeTotal;
                 objOrden.Importe_Inafecto = 0;
                 objOrden.Importe_Descuento = importeDescuento;
-                objOrden.Importe_Impuesto = 0;
+                objOrden.Importe_Impuesto = (importeTotal) * (porcentajeIgv) / 100;
                 objOrden.Importe_Total = importeTotal;
 
                 int nuevoIDOrden = Compra_Orden_BL.Nuevo(objOrden, dtOrdenDetalles, null);
