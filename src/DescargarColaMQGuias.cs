@@ -61,12 +61,12 @@ namespace RabbitMQ
             SqlCommand Cmn;
             string cmn = "";
             string CONEC = Conexion;
-            int valor = 0;
-            int valor2 = 0;
-            int valor4 = 0;
-            string paso4 = "";
-            string paso5 = "";
-            string paso6 = "";
+            int posDosPuntos = 0;
+            int posComa = 0;
+            int comas = 0;
+            string ECOMMERCE = "";
+            string ORDEN = "";
+            string groupid = "";
            
 
             MD5 md5Hash = MD5.Create();
@@ -81,26 +81,26 @@ namespace RabbitMQ
 
                     if (cadena.Substring(i, 1) == ":")
                     {
-                        valor = i;
+                        posDosPuntos = i;
                     }
                     else
                     {
                         if (cadena.Substring(i, 1) == ",")
                         {
-                            valor2 = i;
-                            valor4 = valor4 + 1;
+                            posComa = i;
+                            comas = comas + 1;
 
-                            if (valor4 == 13)
+                            if (comas == 13)
                             {
-                                paso6 = cadena.Substring(valor + 1, valor2 - valor - 1);
+                                groupid = cadena.Substring(posDosPuntos + 1, posComa - posDosPuntos - 1);
                             }
-                            else if (valor4 == 14)
+                            else if (comas == 14)
                             {
-                                paso4 = cadena.Substring(valor + 1, valor2 - valor - 1);
+                                ECOMMERCE = cadena.Substring(posDosPuntos + 1, posComa - posDosPuntos - 1);
                             }
-                            else if (valor4 == 15)
+                            else if (comas == 15)
                             {
-                                paso5 = cadena.Substring(valor + 1, valor2 - valor - 1);
+                                ORDEN = cadena.Substring(posDosPuntos + 1, posComa - posDosPuntos - 1);
                                 break;
                             }
 
@@ -133,9 +133,9 @@ namespace RabbitMQ
                     Cmn = new SqlCommand(cmn, connection);
                     Cmn.Parameters.AddWithValue("@queue", nombrecola);
                     Cmn.Parameters.AddWithValue("@txt", cadena);
-                    Cmn.Parameters.AddWithValue("@ecommerce", paso4);
-                    Cmn.Parameters.AddWithValue("@order", paso5);
-                    Cmn.Parameters.AddWithValue("@group", paso6);
+                    Cmn.Parameters.AddWithValue("@ecommerce", ECOMMERCE);
+                    Cmn.Parameters.AddWithValue("@order", ORDEN);
+                    Cmn.Parameters.AddWithValue("@group", groupid);
                     Cmn.Parameters.AddWithValue("@maquina", Maquina ?? "");
                     Cmn.Parameters.AddWithValue("@hash", token);
                     Cmn.ExecuteScalar();

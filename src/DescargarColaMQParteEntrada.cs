@@ -62,18 +62,11 @@ namespace RabbitMQ
             SqlCommand Cmn;
             string cmn = "";
             string CONEC = Conexion;
-            int valor = 0;
-            int valor2 = 0;
-            int c = 0;
-            int valor3 = 0;
-            int valor4 = 0;
-            int valorJ = 0;
-            string paso = "";
-            string paso2 = "";
-            string paso3 = "";
-            string paso4 = "";
-            string paso5 = "";
-            string paso6 = "";
+            int posDosPuntos = 0;
+            int posComa = 0;
+            int comas = 0;
+            string ECOMMERCE = "";
+            string ORDEN = "";
             string groupid = "";
 
             MD5 md5Hash = MD5.Create();
@@ -87,27 +80,27 @@ namespace RabbitMQ
 
                     if (cadena.Substring(i, 1) == ":")
                     {
-                        c = i;
+                        posDosPuntos = i;
                     }
                     else
                     {
                         if (cadena.Substring(i, 1) == ",")
                         {
-                            valor3 = i;
-                            valorJ = valorJ + 1;
+                            posComa = i;
+                            comas = comas + 1;
 
-                            if (valorJ == 13)
+                            if (comas == 13)
                             {
-                                groupid = cadena.Substring(c + 1, valor3 - c - 1);
+                                groupid = cadena.Substring(posDosPuntos + 1, posComa - posDosPuntos - 1);
 
                             }
-                            else if (valorJ == 14)
+                            else if (comas == 14)
                             {
-                                paso4 = cadena.Substring(c + 1, valor3 - c - 1);
+                                ECOMMERCE = cadena.Substring(posDosPuntos + 1, posComa - posDosPuntos - 1);
                             }
-                            else if (valorJ == 15)
+                            else if (comas == 15)
                             {
-                                paso5 = cadena.Substring(c + 1, valor3 - c - 1);
+                                ORDEN = cadena.Substring(posDosPuntos + 1, posComa - posDosPuntos - 1);
                                 break;
                             }
 
@@ -140,8 +133,8 @@ namespace RabbitMQ
                     Cmn = new SqlCommand(cmn, connection);
                     Cmn.Parameters.AddWithValue("@queue", nombrecola);
                     Cmn.Parameters.AddWithValue("@txt", cadena);
-                    Cmn.Parameters.AddWithValue("@ecommerce", paso4);
-                    Cmn.Parameters.AddWithValue("@order", paso5);
+                    Cmn.Parameters.AddWithValue("@ecommerce", ECOMMERCE);
+                    Cmn.Parameters.AddWithValue("@order", ORDEN);
                     Cmn.Parameters.AddWithValue("@group", groupid);
                     Cmn.Parameters.AddWithValue("@maquina", Maquina ?? "");
                     Cmn.Parameters.AddWithValue("@hash", token);

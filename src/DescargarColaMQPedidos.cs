@@ -78,19 +78,13 @@ namespace RabbitMQ
             SqlCommand Cmn;
             string cmn = "";
             string CONEC = Conexion;
-            int valor = 0;
-            int valor2 = 0;
-            int c = 0;
-            int valor3 = 0;
-            int valor4 = 0;
-            int valorJ = 0;
-            string paso = "";
-            string paso2 = "";
-            string paso3 = "";
-            string paso4 = "";
-            string paso5 = "";
-            string paso6 = "";
-            string groupid = "";
+            int posDosPuntos = 0;
+            int posComa = 0;
+            int comas = 0;
+            string ECOMMERCE = "";
+            string ORDEN = "";
+            string IDPersona = "";
+            string IDVendedor = "";
 
             MD5 md5Hash = MD5.Create();
             string token = GetMd5Hash(md5Hash, cadena);
@@ -102,30 +96,30 @@ namespace RabbitMQ
 
                     if (cadena.Substring(i, 1) == ":")
                     {
-                        valor = i;
+                        posDosPuntos = i;
                     }
                     else
                     {
                         if (cadena.Substring(i, 1) == ",")
                         {
-                            valor2 = i;
-                            valor4 = valor4 + 1;
+                            posComa = i;
+                            comas = comas + 1;
 
-                            if (valor4 == 1)
+                            if (comas == 1)
                             {
-                                paso6 = cadena.Substring(valor + 1, valor2 - valor - 1);
+                                ECOMMERCE = cadena.Substring(posDosPuntos + 1, posComa - posDosPuntos - 1);
                             }
-                            else if (valor4 == 2)
+                            else if (comas == 2)
                             {
-                                paso4 = cadena.Substring(valor + 1, valor2 - valor - 1);
+                                ORDEN = cadena.Substring(posDosPuntos + 1, posComa - posDosPuntos - 1);
                             }
-                            else if (valor4 == 12)
+                            else if (comas == 12)
                             {
-                                paso = cadena.Substring(valor + 1, valor2 - valor - 1);
+                                IDPersona = cadena.Substring(posDosPuntos + 1, posComa - posDosPuntos - 1);
                             }
-                            else if (valor4 == 16)
+                            else if (comas == 16)
                             {
-                                paso2 = cadena.Substring(valor + 1, valor2 - valor - 1);
+                                IDVendedor = cadena.Substring(posDosPuntos + 1, posComa - posDosPuntos - 1);
                                 break;
                             }
 
@@ -143,7 +137,7 @@ namespace RabbitMQ
                     if (nombrecola == "pedidos_down_dev" || nombrecola == "pedidos_down")
                     {
 
-                        if (paso2 == "0")
+                        if (IDVendedor == "0")
                         {
                             cmn = " INSERT INTO QUEUE_MQ([queue],fecha,txt,idqueue,estado,IDECOMMERCE,IDORDER,tipo,idpersona,fechaproceso,MAQUINA,[IDHASH]) VALUES(@queue ,getdate() , @txt,'1','26',@ecommerce,@order,'5',@persona,GETDATE(),@maquina,@hash) ";
                         }
@@ -156,9 +150,9 @@ namespace RabbitMQ
                     Cmn = new SqlCommand(cmn, connection);
                     Cmn.Parameters.AddWithValue("@queue", nombrecola);
                     Cmn.Parameters.AddWithValue("@txt", cadena);
-                    Cmn.Parameters.AddWithValue("@ecommerce", paso6);
-                    Cmn.Parameters.AddWithValue("@order", paso4);
-                    Cmn.Parameters.AddWithValue("@persona", paso);
+                    Cmn.Parameters.AddWithValue("@ecommerce", ECOMMERCE);
+                    Cmn.Parameters.AddWithValue("@order", ORDEN);
+                    Cmn.Parameters.AddWithValue("@persona", IDPersona);
                     Cmn.Parameters.AddWithValue("@maquina", Maquina ?? "");
                     Cmn.Parameters.AddWithValue("@hash", token);
                     Cmn.ExecuteScalar();
