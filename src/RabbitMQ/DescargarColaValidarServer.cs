@@ -23,7 +23,7 @@ namespace RabbitMQ
         Boolean EstadoConex = true;
         public bool downQueue(string cola, string Cod_Marca, string Conexion, string Maquina, string prefix, bool estado)
         {
-            bool eDownload = false;
+            bool Estado = false;
             try
             {
 
@@ -37,12 +37,12 @@ namespace RabbitMQ
                 consumer.StartConsuming();
 
             }
-            catch (Exception eDownload2)
+            catch (Exception ex)
             {
-                throw new Exception(eDownload2.Message);
+                throw new Exception(ex.Message);
             }
 
-            return eDownload;
+            return Estado;
         }
 
         public Boolean EstadoConexion()
@@ -52,7 +52,7 @@ namespace RabbitMQ
                 EstadoConex = consumer.Conexion();
                 return EstadoConex;
             }
-            catch (System.Data.SqlClient.SqlException e1)
+            catch (SqlException)
             {
                 return EstadoConex;
             }
@@ -62,9 +62,9 @@ namespace RabbitMQ
         public bool salir(string cola, string Cod_Marca)
         {
 
-            bool eDownload = false;
+            bool Estado = false;
             consumer = new ConsumerServer(cola, Cod_Marca, true);
-            return eDownload;
+            return Estado;
 
 
         }

@@ -21,7 +21,7 @@ namespace RabbitMQ
         String Maqui = "";
         public bool downQueue(string cola, string Conexion, string Maquina, bool estado)
         {
-            bool eDownload = false;
+            bool Estado = false;
             try
             {
                 nombrecola = cola;
@@ -31,19 +31,19 @@ namespace RabbitMQ
                 consumer.onMessageReceived += new Consumer.onReceiveMessage(handleMessage);
                 consumer.StartConsuming();
             }
-            catch (Exception eDownload2)
+            catch (Exception ex)
             {
-                throw new Exception(eDownload2.Message);
+                throw new Exception(ex.Message);
             }
-            return eDownload;
+            return Estado;
         }
 
         public bool salir(string cola)
         {
 
-            bool eDownload = false;
+            bool Estado = false;
             consumer = new Consumer(cola, true);
-            return eDownload;
+            return Estado;
         }
 
         public void handleMessage(byte[] message)

@@ -24,7 +24,7 @@ namespace RabbitMQ
         Boolean EstadoConex = true;
         public bool downQueue(string cola, string Conexion, string Maquina, string Cod_Marca, bool estado)
         {
-            bool eDownload = false;
+            bool Estado = false;
             try
             {
                 nombrecola = cola;
@@ -35,13 +35,13 @@ namespace RabbitMQ
                 consumer.onMessageReceived += new ConsumerExchange.onReceiveMessage(handleMessage);
                 consumer.StartConsuming();
             }
-            catch (Exception eDownload2)
+            catch (Exception ex)
             {
-                MensajeWhatsApp = "Torberio Online | Error : " + eDownload2.Message;
+                MensajeWhatsApp = "Torberio Online | Error : " + ex.Message;
                 Notificaciones.Notificaciones.Enviar(MensajeWhatsApp.Replace(" ", "+"));
-                throw new Exception(eDownload2.Message);
+                throw new Exception(ex.Message);
             }
-            return eDownload;
+            return Estado;
         }
 
         public Boolean EstadoConexion()
@@ -51,7 +51,7 @@ namespace RabbitMQ
                 EstadoConex = consumer.Conexion();
                 return EstadoConex;
             }
-            catch(System.Data.SqlClient.SqlException e1)
+            catch (SqlException)
             {
                 return EstadoConex;
             }
@@ -60,9 +60,9 @@ namespace RabbitMQ
         public bool salir(string cola)
         {
 
-            bool eDownload = false;
+            bool Estado = false;
             consumer = new ConsumerExchange(cola, _cod_marca, true);
-            return eDownload;
+            return Estado;
         }
 
         public void handleMessage(byte[] message)

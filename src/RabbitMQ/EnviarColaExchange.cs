@@ -20,7 +20,7 @@ namespace RabbitMQ
         public ProducerTda producertda;
         public bool sendQueueExchange(string cola, Object BE, string valor, string Conexion, string ConexionMQSQLCompact, string Maquina)
         {
-            bool eDownload = false;
+            bool Estado = false;
             try
             {
                 string eJson = new JavaScriptSerializer().Serialize(BE);
@@ -41,14 +41,14 @@ namespace RabbitMQ
                     if (producer != null)
                     {
                         producer.SendMessage(Encoding.UTF8.GetBytes(eJson));
-                        eDownload = true;
+                        Estado = true;
                     }
                 }
                 
             }
-            catch (Exception eDownload2)
+            catch (Exception ex)
             {
-                throw new Exception(eDownload2.Message);
+                throw new Exception(ex.Message);
             }
             finally
             {
@@ -58,38 +58,38 @@ namespace RabbitMQ
                 }
             }
             
-            return eDownload;
+            return Estado;
         }
 
 
         public bool sendQueueReenviov2(string cola, string json,string Cod_Marca)
         {
-            bool eDownload = false;
+            bool Estado = false;
             producertda = new ProducerTda(cola, Cod_Marca);
             try
             {
                 if (producertda != null)
                 {
                     producertda.SendMessage(Encoding.UTF8.GetBytes(json));
-                    eDownload = true;
+                    Estado = true;
                 }
             }
-            catch (Exception eDownload2)
+            catch (Exception ex)
             {
-                throw new Exception(eDownload2.Message);
+                throw new Exception(ex.Message);
             }
             finally
             {
                 producertda.Dispose();
             }
 
-            return eDownload;
+            return Estado;
         }
 
 
         public bool sendQueueReenvioExchange(string cola, string Cod_Marca, Object BE)
         {
-            bool eDownload = false;
+            bool Estado = false;
             try
             {
 
@@ -110,20 +110,20 @@ namespace RabbitMQ
 
                         var body = Encoding.UTF8.GetBytes(vmessage);
                         channel.BasicPublish(Cod_Marca, cola, null, body);
-                        eDownload = true;
+                        Estado = true;
                     }
                 }
             }
-            catch (Exception eSendQueueQtiendaResp)
+            catch (Exception)
             {
             }
 
-            return eDownload;
+            return Estado;
         }
 
         public bool sendQueueReenvioTransferencias(string cola, string BE, string valor, string Conexion, string Maquina)
         {
-            bool eDownload = false;
+            bool Estado = false;
             try
             {
                 string eJson = BE;
@@ -131,19 +131,19 @@ namespace RabbitMQ
                 if (producer != null)
                 {
                     producer.SendMessage(Encoding.UTF8.GetBytes(eJson));
-                    eDownload = true;
+                    Estado = true;
                 }
             }
-            catch (Exception eDownload2)
+            catch (Exception ex)
             {
-                throw new Exception(eDownload2.Message);
+                throw new Exception(ex.Message);
             }
             finally
             {
                 if (producer != null)
                     producer.Dispose();
             }
-            return eDownload;
+            return Estado;
         }
 
         public void Nuevo(string cadena, string nombrecola, string Conexion, string Maquina)
@@ -313,9 +313,9 @@ namespace RabbitMQ
 
                 return true;
             }
-            catch (Exception eBooleanCrearTxt)
+            catch (Exception ex)
             {
-                throw new Exception(eBooleanCrearTxt.Message);
+                throw new Exception(ex.Message);
             }
            
         }

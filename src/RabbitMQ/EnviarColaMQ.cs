@@ -21,7 +21,7 @@ namespace RabbitMQ
         public Producer producer;
         public bool sendQueue(string cola, Object BE, string valor, string Conexion, string ConexionMQSQLCompact, string Maquina)
         {
-             bool eDownload = false;
+             bool Estado = false;
             try
             {
 
@@ -37,14 +37,14 @@ namespace RabbitMQ
                     if (producer != null)
                     {
                         producer.SendMessage(Encoding.UTF8.GetBytes(eJson));
-                        eDownload = true;
+                        Estado = true;
                     }
                 }
 
             }
-            catch (Exception eDownload2)
+            catch (Exception ex)
             {
-                throw new Exception(eDownload2.Message);
+                throw new Exception(ex.Message);
             }
             finally
             {
@@ -56,12 +56,12 @@ namespace RabbitMQ
            
             
 
-            return eDownload;
+            return Estado;
         }
 
         public bool sendQueueNew(string cola, Object BE, string Conexion, DbTransaction transaction)
         {
-            bool eDownload = false;
+            bool Estado = false;
             try
             {
                 string eJson = new JavaScriptSerializer().Serialize(BE);
@@ -70,12 +70,12 @@ namespace RabbitMQ
                 if (producer != null)
                 {
                     producer.SendMessage(Encoding.UTF8.GetBytes(eJson));
-                    eDownload = true;
+                    Estado = true;
                 }
             }
-            catch (Exception eDownload2)
+            catch (Exception ex)
             {
-                throw new Exception(eDownload2.Message);
+                throw new Exception(ex.Message);
             }
             finally
             {
@@ -87,12 +87,12 @@ namespace RabbitMQ
 
 
 
-            return eDownload;
+            return Estado;
         }
 
         public bool sendQueueReenvio(string cola, string BE, string valor, string Conexion, string ConexionSqlLite, string Maquina)
         {
-            bool eDownload = false;
+            bool Estado = false;
 
             producer = new Producer(cola);
             try
@@ -101,23 +101,23 @@ namespace RabbitMQ
                 {
                     string eJson = BE;
                     producer.SendMessage(Encoding.UTF8.GetBytes(eJson));
-                    eDownload = true;
+                    Estado = true;
                 }
             }
-            catch (Exception eDownload2)
+            catch (Exception ex)
             {
-                throw new Exception(eDownload2.Message);
+                throw new Exception(ex.Message);
             }
             finally
             {
                 producer.Dispose();
             }
-            return eDownload;
+            return Estado;
         }
 
         public bool sendQueueReenvioTransferencias(string cola, string BE, string valor, string Conexion, string Maquina)
         {
-            bool eDownload = false;
+            bool Estado = false;
             try
             {
                 string eJson = BE;
@@ -125,19 +125,19 @@ namespace RabbitMQ
                 if (producer != null)
                 {
                     producer.SendMessage(Encoding.UTF8.GetBytes(eJson));
-                    eDownload = true;
+                    Estado = true;
                 }
             }
-            catch (Exception eDownload2)
+            catch (Exception ex)
             {
-                throw new Exception(eDownload2.Message);
+                throw new Exception(ex.Message);
             }
             finally
             {
                 if (producer != null)
                     producer.Dispose();
             }
-            return eDownload;
+            return Estado;
         }
 
 
@@ -296,9 +296,9 @@ namespace RabbitMQ
 
                 return true;
             }
-            catch (Exception eBooleanCrearTxt)
+            catch (Exception ex)
             {
-                throw new Exception(eBooleanCrearTxt.Message);
+                throw new Exception(ex.Message);
             }
          
         }

@@ -10,24 +10,24 @@ namespace RabbitMQ
 
         public bool sendQueueRpta(string cola, string Cod_Marca, Object BE, int idsucursal)
         {
-            bool eDownload = false;
+            bool Estado = false;
             try
             {
                 string eJson = new JavaScriptSerializer().Serialize(BE);
                 producertda = new ProducerTda(cola, Cod_Marca);
                 producertda.SendMessage(Encoding.UTF8.GetBytes(eJson));
-                eDownload = true;
+                Estado = true;
             }
-            catch (Exception eDownload2)
+            catch (Exception ex)
             {
-                throw new Exception(eDownload2.Message);
+                throw new Exception(ex.Message);
             }
             finally
             {
                 if (producertda != null)
                     producertda.Dispose();
             }
-            return eDownload;
+            return Estado;
         }
     }
 }
