@@ -53,8 +53,8 @@ namespace RabbitMQ
 
         public void Nuevo(string cadena, string nombrecola, string Conexion, string Maquina)
         {
-            String idorden = "";
-            string idorden1 = "";
+            String idecommerce = "";
+            string idorden = "";
             int vidpersona = 0;
             int vidsucursal = 0;
             string query = "";
@@ -66,7 +66,7 @@ namespace RabbitMQ
             DocumentoVentaAsincrono_BE BE = new DocumentoVentaAsincrono_BE();
             BE = JsonConvert.DeserializeObject<DocumentoVentaAsincrono_BE>(cadena.Replace("&nbsp;", " "));
 
-            idorden1 = BE.Codigo_Documento + BE.Numero_Serie + BE.Numero_Documento;
+            idorden = BE.Codigo_Documento + BE.Numero_Serie + BE.Numero_Documento;
 
             vidpersona = BE.Idpersona;
             Maquina = BE.Maquina_creacion;
@@ -89,8 +89,8 @@ namespace RabbitMQ
                 command = new SqlCommand(query, SqlConnex);
                 command.Parameters.AddWithValue("@queue", nombrecola ?? "");
                 command.Parameters.AddWithValue("@txt", cadena);
-                command.Parameters.AddWithValue("@idecommerce", idorden);
-                command.Parameters.AddWithValue("@idorder", idorden1);
+                command.Parameters.AddWithValue("@idecommerce", idecommerce);
+                command.Parameters.AddWithValue("@idorder", idorden);
                 command.Parameters.AddWithValue("@idpersona", vidpersona);
                 command.Parameters.AddWithValue("@maquina", Maquina ?? "");
                 command.Parameters.AddWithValue("@idhash", CadenaIdHash);

@@ -72,8 +72,8 @@ namespace RabbitMQ
 
         public void Nuevo(string cadena, string nombrecola, string Conexion, string Maquina)
         {
-            String idorden = "";
-            string idorden1 = "";
+            String idecommerce = "";
+            string idorden = "";
             int vidpersona = 0;
             int vidsucursal = 0;
             string query = "";
@@ -85,7 +85,7 @@ namespace RabbitMQ
             BE = JsonConvert.DeserializeObject<DocumentoVentaAsincrono_BE>(cadena.Replace("&nbsp;", " "));
 
 
-            idorden1 = BE.Codigo_Documento + BE.Numero_Serie + BE.Numero_Documento;
+            idorden = BE.Codigo_Documento + BE.Numero_Serie + BE.Numero_Documento;
             vidpersona = BE.Idpersona;
             Maquina = BE.Maquina_creacion;
             vidsucursal = BE.idSucursal;
@@ -106,8 +106,8 @@ namespace RabbitMQ
                 SqlCommand command = new SqlCommand(query, SqlConnex) { CommandTimeout = 100000000 };
                 command.Parameters.AddWithValue("@queue", nombrecola ?? "");
                 command.Parameters.AddWithValue("@txt", cadena);
-                command.Parameters.AddWithValue("@idecommerce", idorden);
-                command.Parameters.AddWithValue("@idorder", idorden1);
+                command.Parameters.AddWithValue("@idecommerce", idecommerce);
+                command.Parameters.AddWithValue("@idorder", idorden);
                 command.Parameters.AddWithValue("@idpersona", vidpersona);
                 command.Parameters.AddWithValue("@maquina", Maquina ?? "");
                 command.Parameters.AddWithValue("@idhash", CadenaIdHash);
