@@ -15,7 +15,6 @@ namespace RabbitMQ
     {
         public Consumer consumer;
         public Producer producer;
-        private string MensajeWhatsApp = "";
         private string nombrecola = "";
         private string Conex = "";
         private string Maqui = "";

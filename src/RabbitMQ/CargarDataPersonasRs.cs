@@ -12,7 +12,6 @@ namespace RabbitMQ
         {
             bool s = false;
             int retorno = 0;
-            List<Persona_BE.RsBE> NlistRSPersonasBE = new List<Persona_BE.RsBE>();
             try
             {
                 Persona_BE LBE = new Persona_BE();

@@ -266,7 +266,6 @@ namespace RabbitMQ
                     {
                         List<Documento_Transaccion_BE.Vales_AplicadosBE> PagosDetalleVale = JsonConvert.DeserializeObject<List<Documento_Transaccion_BE.Vales_AplicadosBE>>(BE.VALES_APLICADOS);
 
-                        ValesConsumo_BE BEValeConsumo = new ValesConsumo_BE();
                         decimal ImporteAplcacion = new decimal(0);
 
                         foreach (Documento_Transaccion_BE.Vales_AplicadosBE ValeAplicado in PagosDetalleVale)
@@ -431,12 +430,6 @@ namespace RabbitMQ
             bool resultado = false;
             try
             {
-                Producto_BL objProducto = new Producto_BL();
-                Producto_BE.HijosBE objHijo = new Producto_BE.HijosBE();
-                List<Producto_BE.HijosBE> listaHijos = new List<Producto_BE.HijosBE>();
-                Compra_Orden_BE objOrden = new Compra_Orden_BE();
-                Compra_Orden_BE.DetalleBE objDetallesOrden = new Compra_Orden_BE.DetalleBE();
-                List<Compra_Orden_BE.DetalleBE> listaDetallesOrden = new List<Compra_Orden_BE.DetalleBE>();
                 List<DetalleColaPlanBA> listaRecibe = new List<DetalleColaPlanBA>();
 
                 listaRecibe = JsonConvert.DeserializeObject<List<DetalleColaPlanBA>>(Cadena.Replace("&nbsp;", " "));
@@ -641,7 +634,6 @@ namespace RabbitMQ
                 int diasVencimiento = 0;
 
                 List<Compra_Orden_BE.DetalleBE> listaDetalle = new List<Compra_Orden_BE.DetalleBE>();
-                Plan_Contable_BE objCuenta = new Plan_Contable_BE();
 
                 String planesEnviados = String.Empty;
 

@@ -116,7 +116,7 @@ namespace RabbitMQ
                     command.Parameters.AddWithValue("@idpersona", vidsucursal);
                     command.Parameters.AddWithValue("@maquina", Maquina ?? "");
                     command.Parameters.AddWithValue("@idhash", CadenaIdHash);
-                    int UserId1 = (int)command.ExecuteNonQuery();
+                    command.ExecuteNonQuery();
                     SqlConnex.Close();
 
 
@@ -168,7 +168,7 @@ namespace RabbitMQ
                     command.Parameters.AddWithValue("@idpersona", vidsucursal);
                     command.Parameters.AddWithValue("@maquina", Maquina ?? "");
                     command.Parameters.AddWithValue("@idhash", CadenaIdHash);
-                    UserId1 = (int)command.ExecuteNonQuery();
+                    command.ExecuteNonQuery();
                     SqlConnex2.Close();
                     ol.sendQueueRpta(vnombrecola, BE.COD_MARCA, BE, BE.IDSUCURSAL);
                 }

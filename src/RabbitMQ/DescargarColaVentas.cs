@@ -15,7 +15,6 @@ namespace RabbitMQ
     {
         public Consumer consumer;
         public Producer producer;
-        string MensajeWhatsApp = "";
         string nombrecola = "";
         String Conex = "";
         String Maqui = "";

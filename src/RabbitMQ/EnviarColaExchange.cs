@@ -126,11 +126,10 @@ namespace RabbitMQ
             bool Estado = false;
             try
             {
-                string eJson = BE;
                 producer = new Producer(cola);
                 if (producer != null)
                 {
-                    producer.SendMessage(Encoding.UTF8.GetBytes(eJson));
+                    producer.SendMessage(Encoding.UTF8.GetBytes(BE));
                     Estado = true;
                 }
             }

@@ -99,8 +99,7 @@ namespace RabbitMQ
             {
                 if (producer != null)
                 {
-                    string eJson = BE;
-                    producer.SendMessage(Encoding.UTF8.GetBytes(eJson));
+                    producer.SendMessage(Encoding.UTF8.GetBytes(BE));
                     Estado = true;
                 }
             }
@@ -120,11 +119,10 @@ namespace RabbitMQ
             bool Estado = false;
             try
             {
-                string eJson = BE;
                 producer = new Producer(cola);
                 if (producer != null)
                 {
-                    producer.SendMessage(Encoding.UTF8.GetBytes(eJson));
+                    producer.SendMessage(Encoding.UTF8.GetBytes(BE));
                     Estado = true;
                 }
             }
@@ -143,7 +141,6 @@ namespace RabbitMQ
 
         public void NewQueue(string cadena, string nombrecola, string Conexion, DbTransaction transaction)
         {
-            string Connexion = Conexion;
             string Maquina= SoluPos.BusinessEntities.Definiciones.Maquina();
             string query;
             MD5 md5Hash = MD5.Create();

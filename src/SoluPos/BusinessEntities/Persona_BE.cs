@@ -35,9 +35,5 @@ namespace SoluPos.BusinessEntities
             public int Idlista { get; set; }
             public int Idprecio { get; set; }
         }
-
-        public class RsBE
-        {
-        }
     }
 }

@@ -1,9 +1,0 @@
-namespace SoluPos.BusinessEntities
-{
-    public class Producto_BE
-    {
-        public class HijosBE
-        {
-        }
-    }
-}

@@ -1,6 +1,0 @@
-namespace SoluPos.BusinessEntities
-{
-    public class ValesConsumo_BE
-    {
-    }
-}
