@@ -10,23 +10,23 @@ namespace RabbitMQ
     {
         public bool CargarDataPersonasRS(string Cadena)
         {
-            bool s = false;
+            bool resultado = false;
             int retorno = 0;
             try
             {
-                Persona_BE LBE = new Persona_BE();
-                LBE = JsonConvert.DeserializeObject<Persona_BE>(Cadena.Replace("&nbsp;"," "));
-                retorno = Persona_BL.ProcesoPersonasRs(LBE,2,Cadena);
+                Persona_BE BE = new Persona_BE();
+                BE = JsonConvert.DeserializeObject<Persona_BE>(Cadena.Replace("&nbsp;"," "));
+                retorno = Persona_BL.ProcesoPersonasRs(BE,2,Cadena);
                 if (retorno == 0)
-                    s = false;
+                    resultado = false;
                 else
-                    s = true;				
+                    resultado = true;				
             }
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
             }
-            return s;
+            return resultado;
         }
     }
 }

@@ -266,26 +266,26 @@ namespace RabbitMQ
                     {
                         List<Documento_Transaccion_BE.Vales_AplicadosBE> PagosDetalleVale = JsonConvert.DeserializeObject<List<Documento_Transaccion_BE.Vales_AplicadosBE>>(BE.VALES_APLICADOS);
 
-                        decimal ImporteAplcacion = new decimal(0);
+                        decimal ImporteAplicacion = new decimal(0);
 
                         foreach (Documento_Transaccion_BE.Vales_AplicadosBE ValeAplicado in PagosDetalleVale)
                         {
-                            ImporteAplcacion += Decimal.Parse(ValeAplicado.importe_aplicado);
+                            ImporteAplicacion += Decimal.Parse(ValeAplicado.importe_aplicado);
                         }
 
                         if (BE.Detalles.Count > 0)
                         {
-                            BE.IMPORTE_TOTAL = Total - ImporteAplcacion;
-                            BE.IMPORTE_DESCUENTO = ImporteAplcacion;
-                            BE.PORC_DESCUENTO = (ImporteAplcacion / Total) * 100;
+                            BE.IMPORTE_TOTAL = Total - ImporteAplicacion;
+                            BE.IMPORTE_DESCUENTO = ImporteAplicacion;
+                            BE.PORC_DESCUENTO = (ImporteAplicacion / Total) * 100;
 
                             BE.PORCENTAJE_IMPUESTO = PORCENTAJE_IMPUESTO;
                             BE.IMPORTE_NETO = BE.IMPORTE_TOTAL / (1 + (PORCENTAJE_IMPUESTO / 100));
 
                             BE.IMPORTE_IMPUESTO = BE.IMPORTE_NETO * (PORCENTAJE_IMPUESTO / 100);
 
-                            BE.DESCUENTO_IMPORTE = ImporteAplcacion;
-                            BE.IMPORTE_DESCUENTO = ImporteAplcacion;
+                            BE.DESCUENTO_IMPORTE = ImporteAplicacion;
+                            BE.IMPORTE_DESCUENTO = ImporteAplicacion;
                         }
                     }
                 }

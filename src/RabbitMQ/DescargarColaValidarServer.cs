@@ -148,7 +148,7 @@ namespace RabbitMQ
                     SqlConnex4.Close();
                     BE.FLAG_VALIDA = RESPUESTA_VALIDA;
 
-                    EnviarColaRespuestaMQ ol = new EnviarColaRespuestaMQ();
+                    EnviarColaRespuestaMQ envia = new EnviarColaRespuestaMQ();
                     string vnombrecola = "confirma_doc_vta_down_slx" + prefix;
 
                     SqlConnex2 = new SqlConnection(Connexion);
@@ -170,7 +170,7 @@ namespace RabbitMQ
                     command.Parameters.AddWithValue("@idhash", CadenaIdHash);
                     command.ExecuteNonQuery();
                     SqlConnex2.Close();
-                    ol.sendQueueRpta(vnombrecola, BE.COD_MARCA, BE, BE.IDSUCURSAL);
+                    envia.sendQueueRpta(vnombrecola, BE.COD_MARCA, BE, BE.IDSUCURSAL);
                 }
             }
             catch (SqlException e)

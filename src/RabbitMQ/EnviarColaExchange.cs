@@ -158,8 +158,8 @@ namespace RabbitMQ
                 string CadenaIdHash = GetMd5Hash(md5Hash, cadena);
                 SqlConnex.Open();
 
-                string query11 = " INSERT INTO QUEUE_MQ([queue],fecha,txt,idqueue,estado,IDECOMMERCE,tipo,MAQUINA,[IDHASH]) VALUES(@queue ,getdate() , @txt,'2','24','1','1',@maquina,@idhash) ";
-                SqlCommand command = new SqlCommand(query11, SqlConnex);
+                string query = " INSERT INTO QUEUE_MQ([queue],fecha,txt,idqueue,estado,IDECOMMERCE,tipo,MAQUINA,[IDHASH]) VALUES(@queue ,getdate() , @txt,'2','24','1','1',@maquina,@idhash) ";
+                SqlCommand command = new SqlCommand(query, SqlConnex);
                 command.Parameters.AddWithValue("@queue", nombrecola ?? "");
                 command.Parameters.AddWithValue("@txt", cadena);
                 command.Parameters.AddWithValue("@maquina", Maquina ?? "");
@@ -199,8 +199,8 @@ namespace RabbitMQ
 
 
                 string[] partesValor = SplitValor(valor);
-                string query11 = " INSERT INTO QUEUE_MQ([queue],fecha,txt,MAQUINA,idqueue,estado,IDECOMMERCE,tipo,idorder,[group],validado,[IDHASH]) VALUES(@queue ,getdate() , @txt,@maquina,'2','24','0','1',@idorder,@group,'NO',@idhash) ";
-                SqlCeCommand command = new SqlCeCommand(query11, SqlConnex);
+                string query = " INSERT INTO QUEUE_MQ([queue],fecha,txt,MAQUINA,idqueue,estado,IDECOMMERCE,tipo,idorder,[group],validado,[IDHASH]) VALUES(@queue ,getdate() , @txt,@maquina,'2','24','0','1',@idorder,@group,'NO',@idhash) ";
+                SqlCeCommand command = new SqlCeCommand(query, SqlConnex);
                 command.Parameters.AddWithValue("@idorder", partesValor[0]);
                 command.Parameters.AddWithValue("@group", partesValor[1]);
                 command.Parameters.AddWithValue("@queue", nombrecola ?? "");
@@ -237,8 +237,8 @@ namespace RabbitMQ
 
 
                 string[] partesValor = SplitValor(valor);
-                string query11 = " INSERT INTO QUEUE_MQ([queue],fecha,txt,MAQUINA,idqueue,estado,IDECOMMERCE,tipo,idorder,[group],validado,[IDHASH]) VALUES(@queue ,getdate() , @txt,@maquina,'2','24','0','1',@idorder,@group,'NO',@idhash)";
-                SqlCommand command = new SqlCommand(query11, SqlConnex);
+                string query = " INSERT INTO QUEUE_MQ([queue],fecha,txt,MAQUINA,idqueue,estado,IDECOMMERCE,tipo,idorder,[group],validado,[IDHASH]) VALUES(@queue ,getdate() , @txt,@maquina,'2','24','0','1',@idorder,@group,'NO',@idhash)";
+                SqlCommand command = new SqlCommand(query, SqlConnex);
                 command.Parameters.AddWithValue("@idorder", partesValor[0]);
                 command.Parameters.AddWithValue("@group", partesValor[1]);
                 command.Parameters.AddWithValue("@queue", nombrecola ?? "");
@@ -274,8 +274,8 @@ namespace RabbitMQ
                 string CadenaIdHash = GetMd5Hash(md5Hash, cadena);
                 SqlConnex.Open();
                 string[] partesValor = SplitValor(valor);
-                string query11 = " INSERT INTO QUEUE_MQ([queue],fecha,txt,MAQUINA,idqueue,estado,IDECOMMERCE,tipo,idorder,[group],[IDHASH]) VALUES(@queue ,getdate() , @txt,@maquina,'2','24','0','1',@idorder,@group,@idhash) ";
-                SqlCommand command = new SqlCommand(query11, SqlConnex);
+                string query = " INSERT INTO QUEUE_MQ([queue],fecha,txt,MAQUINA,idqueue,estado,IDECOMMERCE,tipo,idorder,[group],[IDHASH]) VALUES(@queue ,getdate() , @txt,@maquina,'2','24','0','1',@idorder,@group,@idhash) ";
+                SqlCommand command = new SqlCommand(query, SqlConnex);
                 command.Parameters.AddWithValue("@idorder", partesValor[0]);
                 command.Parameters.AddWithValue("@group", partesValor[1]);
                 command.Parameters.AddWithValue("@queue", nombrecola ?? "");
